@@ -3,7 +3,7 @@ namespace Obvaza.Bluetooth {
     /// Each value is the one-byte packet type code sent on the wire, so existing values must not be
     /// renumbered or reused.
     /// </summary>
-    public enum PacketType : byte {
+    public enum PacketType {
 
         PKT_NONE = 0x00,
         PKT_POLL = 0x01,
@@ -36,6 +36,7 @@ namespace Obvaza.Bluetooth {
         PKT_AUTO_FS = 0x1C,
         PKT_RESETTO_FS = 0x1D,
         PKT_UNIT_TIME = 0x1E,
+        PKT_OPS_LOG = 0x1F,
         PKT_OBVAZA = 0x3E,
         PKT_ERASEEEPROM = 0x3F,
 
@@ -130,6 +131,16 @@ namespace Obvaza.Bluetooth {
         CMD_GET_AUTOFS_CFG,
         CMD_GET_RESETTOFS_CFG,
         CMD_GET_UNIT_TIME,
-        CMD_GET_LOAD_PUMPS
+        CMD_GET_LOAD_PUMPS,
+        CMD_MEASURED_TEMP,
+        CMD_GET_OPS_LOG
     };
+
+    /// <summary>
+    /// Report and export kind; PulseCounts is the settings report (REPORT_TYPE_STATUS).
+    /// </summary>
+    public enum ReportType {
+        Cycles = 0,
+        PulseCounts = 3
+    }
 }

@@ -908,7 +908,7 @@ namespace Obvaza.Bluetooth
     [Serializable()]
     public class SerialNumber : Message
     {
-        public byte mPktID = (byte)PacketType.PLL_SERIAL_NUM;
+        public byte mPktID = (byte)PacketType.PKT_SERIAL_NUM;
         public uint mSerialNum;
         public byte mRsvd;
         public byte[] mSerialNo_to_write = new byte[MAX_SERIAL];
@@ -933,7 +933,7 @@ namespace Obvaza.Bluetooth
                 ByteArrayFromString(mSerialNo_to_write, mSerialNumber);
 
                 // Always sends the serial-number packet id, whatever mPktID holds.
-                writer.Write((byte)PacketType.PLL_SERIAL_NUM);
+                writer.Write((byte)PacketType.PKT_SERIAL_NUM);
                 writer.Write(Message.deviceSerialNumber);
 
                 writer.Write(mRsvd);
