@@ -484,10 +484,13 @@ namespace Obvaza.Bluetooth
             byte[] msg = await Message.Device.mBLElistener.WriteToDeviceAndReadReplyAsync(Message.Device.mDevice,
                                               pollMsg.ToByteArray());
 
-            // Resets the timer so the next operation sends a fresh unlock.
+            bool result = CheckAckNak(msg);
+
+            // Resets the timer so the next operation sends a fresh unlock; done after CheckAckNak,
+            // which renews it on an Ack.
             mLastTimeMessageSent = new DateTime(0);
 
-            return CheckAckNak(msg);
+            return result;
         }
 
         //helper function to unlock the BT device

@@ -47,7 +47,7 @@ namespace ElbeVik
         {
             // The file name is relative, so log4net.config is looked up in the current working
             // directory rather than next to the executable.
-            XmlConfigurator.Configure(LogManager.GetRepository(Assembly.GetEntryAssembly()), new FileInfo("log4net.config"));
+            XmlConfigurator.Configure(LogManager.GetRepository(), new FileInfo("log4net.config"));
         }
 
         public string GetLogLevel()

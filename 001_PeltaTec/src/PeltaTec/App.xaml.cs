@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Security.Principal;
 using Microsoft.Win32;
-using PeltaTec.GlobalFunctions;
 
 namespace PeltaTec
 {

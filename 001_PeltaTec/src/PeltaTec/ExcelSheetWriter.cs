@@ -7,6 +7,7 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using Obvaza.Bluetooth;
+using Bluetooth = Obvaza.Bluetooth;
 
 namespace PeltaTec
 {

@@ -1,3 +1,4 @@
+using Helpers;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -1385,7 +1386,7 @@ namespace PeltaTec
 		}
 
 
-		private void PopulateChemicalNamesComboBoxes()
+		public void PopulateChemicalNamesComboBoxes()
 		{
 			var chemicals = Helper.GetLogicalChildCollection<ComboBox>(Chemicals);
 			for (int x = 0; x < chemicals.Count; x++)

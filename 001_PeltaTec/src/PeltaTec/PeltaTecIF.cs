@@ -469,6 +469,8 @@ namespace PeltaTec
                     PumpCal.mSaveRestore = false;
                 }
             }
+            ProgramData.mSaveRestore = false;
+            PumpCal.mSaveRestore = false;
             return true;
         }
 
@@ -1184,14 +1186,14 @@ namespace PeltaTec
                                 {
                                     if (success)
                                     {
-                                        success = await mProgramData[prog, trig].ReadAsync((PacketType)((byte)(PacketType.PROGRAM1_5 + prog * 2)), trig);
+                                        success = await mProgramData[prog, trig].ReadAsync((PacketType)((byte)(PacketType.PKT_PROG1A + prog * 2)), trig);
                                     }
                                     setLastError(success, "Reading Program " + (prog + 1).ToString() + " trigger " + (trig+1).ToString() + " Pumps 1 to 5");
                                     if (noOfPumps > 5 && mGlobal1.mResetDelay != 2)
                                     {
                                         if (success)
                                         {
-                                            success = await mProgramData[prog, trig].ReadAsync((PacketType)((byte)(PacketType.PROGRAM6_10 + prog * 2)), trig);
+                                            success = await mProgramData[prog, trig].ReadAsync((PacketType)((byte)(PacketType.PKT_PROG1B + prog * 2)), trig);
                                         }
                                         setLastError(success, "Reading Program " + (prog + 1).ToString() + " trigger " + (trig+1).ToString() + " Pumps 6 to 10");
                                     }
@@ -1381,12 +1383,12 @@ namespace PeltaTec
                                 {
                                     if (success)
                                     {
-                                        success = await mProgramData[prog, trig].ReadAsync((PacketType)((byte)(PacketType.PROGRAM1_5 + prog * 2)), trig);
+                                        success = await mProgramData[prog, trig].ReadAsync((PacketType)((byte)(PacketType.PKT_PROG1A + prog * 2)), trig);
                                         setLastError(success, "Reading Program " + (prog + 1).ToString() + " trigger " + (trig + 1).ToString() + " Pumps 1 to 5");
                                     }
                                     if (noOfPumps > 5 && mGlobal1.mResetDelay != 2 && success)
                                     {
-                                        success = await mProgramData[prog, trig].ReadAsync((PacketType)((byte)(PacketType.PROGRAM6_10 + prog * 2)), trig);
+                                        success = await mProgramData[prog, trig].ReadAsync((PacketType)((byte)(PacketType.PKT_PROG1B + prog * 2)), trig);
                                         setLastError(success, "Reading Program " + (prog + 1).ToString() + " trigger " + (trig + 1).ToString() + " Pumps 6 to 10");
                                     }
                                 }
@@ -1581,12 +1583,12 @@ namespace PeltaTec
 
                                     if (success)
                                     {
-                                        success &= await mProgramData[prog, trig].WriteAsync((PacketType)((byte)(PacketType.PROGRAM1_5 + prog * 2)));
+                                        success &= await mProgramData[prog, trig].WriteAsync((PacketType)((byte)(PacketType.PKT_PROG1A + prog * 2)));
                                         setLastError(success, "Writing Program Data [" + prog.ToString() + "," + trig.ToString() + "] Pumps 1-5");
                                     }
                                     if (noOfPumps > 5 && success)
                                     {
-                                        success &= await mProgramData[prog, trig].WriteAsync((PacketType)((byte)(PacketType.PROGRAM6_10 + prog * 2)));
+                                        success &= await mProgramData[prog, trig].WriteAsync((PacketType)((byte)(PacketType.PKT_PROG1B + prog * 2)));
                                         setLastError(success, "Writing Program Data [" + prog.ToString() + "," + trig.ToString() + "] Pumps 6-10");
                                     }
                                 }

@@ -1,3 +1,4 @@
+using Helpers;
 using Obvaza.Bluetooth;
 using System;
 using System.Collections.Generic;

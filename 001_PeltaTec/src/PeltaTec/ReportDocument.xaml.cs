@@ -22,7 +22,7 @@ namespace PeltaTec
     /// <summary>
     /// Interaction logic for ReportDocument.xaml
     /// </summary>
-    public partial class ReportDocument : Page
+    public partial class ReportDocument : System.Windows.Controls.Page
     {
         public ReportDocument()
         {
