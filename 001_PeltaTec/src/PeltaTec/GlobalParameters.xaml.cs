@@ -45,6 +45,7 @@ namespace PeltaTec
 		{
 			Resources.MergedDictionaries.Add(MainWindow.dict);
 			InitializeComponent();
+			UnitType.SelectedIndex = MainWindow.deviceData.mGlobal1.mUnitType;
 			// Unit type item index n means n + 1 pumps, so the ten combo items give 1 to 10 pumps.
 			// Index 3, for example, gives 4 pumps.
 			numberOfPumps = UnitType.SelectedIndex + 1;
@@ -388,18 +389,18 @@ namespace PeltaTec
 		public void SetTimeWindows(string pc, string unit)
 		{
 			// Writes directly when called on the UI thread, otherwise posts the update without
-			// waiting. The pc argument goes to UnitTime and unit goes to PcTime.
+			// waiting.
 			if (UnitTime.Dispatcher.Thread == System.Threading.Thread.CurrentThread)
 			{
-				UnitTime.Text = pc;
-				PcTime.Text = unit;
+				UnitTime.Text = unit;
+				PcTime.Text = pc;
 			}
 			else
 			{
 				UnitTime.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
 				{
-					UnitTime.Text = pc;
-					PcTime.Text = unit;
+					UnitTime.Text = unit;
+					PcTime.Text = pc;
 				}));
 			}
 		}
@@ -524,7 +525,7 @@ namespace PeltaTec
 		private void RelayModeChecked(object sender, RoutedEventArgs e)
 		{
 			// Unlike the other modes this writes 1 without checking for a change and calls no
-			// ResetData. It is also wired to Unchecked, so clearing the relay button runs it too.
+			// ResetData.
 			MainWindow.deviceData.mGlobal1.mRelayMode = 1;
 			if (initialiseComplete || sender == null)
 			{

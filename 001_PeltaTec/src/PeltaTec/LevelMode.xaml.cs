@@ -77,7 +77,7 @@ namespace PeltaTec
             List<StackPanel> sp = Helper.GetLogicalChildCollection<StackPanel>(SettingsByPump);
             List<Separator> sep = Helper.GetLogicalChildCollection<Separator>(SettingsByPump);
 
-            int pump = MainWindow.deviceData.mLoadPumps.mProgramLoadPump[activeProgram];
+            int pump = MainWindow.deviceData.mLoadPumps.mProgramLoadPump[prog - 1];
             int counter = 0;
             ProgramNo.Text = prog.ToString(); // show program no when textbox left
             prog--;
@@ -172,7 +172,7 @@ namespace PeltaTec
                             }
                             else
                             {
-                                itb[(4 * j) + 0].Text = isiLev.mVolume.ToString(); // showing the dose volume
+                                itb[(4 * j) + 0].Text = (isiLev.mRunMinutes * 256 + isiLev.mRunSeconds).ToString(); // showing the dose volume
                                 itb[(4 * j) + 0].Tag = "Duration";// this tag is used to change the width of the box
                                 itb[(4 * j) + 0].Width = 60; // width for volume entry
                                 itb[(4 * j) + 1].Visibility = Visibility.Hidden; // run seconds number box

@@ -149,11 +149,6 @@ namespace PeltaTec
             activeProgram = --prog;
             activeTrigger = --inp;
 
-            // The stored pulse count on the next line always overwrites this default.
-            if (PulseCount.Text.Length == 0)
-            {
-                PulseCount.Text = "1";
-            }
             PulseCount.Text = MainWindow.deviceData.mProgramData[activeProgram, activeTrigger].mPulseCount.ToString();
             // The trigger ID is stored as the same 0-based index that selects the entry.
             MainWindow.deviceData.mProgramData[activeProgram, activeTrigger].mTrigID = (byte)activeTrigger;

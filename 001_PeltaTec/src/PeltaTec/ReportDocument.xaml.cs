@@ -1073,9 +1073,9 @@ namespace PeltaTec
         }
 
         /// <summary>
-        /// This builds an HTML string from resource fragments keyed "IDS_..." and keeps it in a
-        /// local. ReportType 3 produces the settings report, and any other value produces the
-        /// cycles report.
+        /// This builds an HTML string from resource fragments keyed "IDS_..." and shows it.
+        /// ReportType 3 produces the settings report, and any other value produces the cycles
+        /// report.
         /// </summary>
         public void GenerateLaundryReport(int ReportType)
         {
@@ -1140,7 +1140,7 @@ namespace PeltaTec
                 {
                     htmlResult += String.Format("<td width=15>&nbsp;</td>");
                     htmlResult += MainWindow.dict["IDS_HTML_PUMP_START"].ToString();
-                    htmlResult += String.Format("{0:00} = {1}%%", (i + 1), MainWindow.deviceData.mGlobal2.mPumpSpeed[i + 1]);
+                    htmlResult += String.Format("{0:00} = {1}%", (i + 1), MainWindow.deviceData.mGlobal2.mPumpSpeed[i]);
                     NameString = String.Format(" ({0})",
                         MainWindow.deviceData.mPumpName[i].mPumpName);
                     if (NameString.Length > 3)
@@ -1212,7 +1212,7 @@ namespace PeltaTec
                     }
                     else
                     {
-                        htmlResult += MainWindow.dict[" IDS_NONE "].ToString();
+                        htmlResult += MainWindow.dict["IDS_NONE"].ToString();
                     }
                     htmlResult += MainWindow.dict["IDS_HTML_TABLEHEAD_END"].ToString();
 
@@ -1590,7 +1590,7 @@ namespace PeltaTec
                 }
                 htmlResult += MainWindow.dict["IDS_HTML_PUMPCYCLES_TBL_END"].ToString();
 
-                htmlResult += MainWindow.dict[" LRprint_warningVolume ? IDS_HTML_FLOW_WARNING_VOLUME : IDS_HTML_FLOW_WARNING_TIME "].ToString();
+                htmlResult += MainWindow.dict["IDS_HTML_FLOW_WARNING_TIME"].ToString();
 
                 // wValue starts true, so the "no flow rate" text below is never added.
                 bool wValue = true;
@@ -1762,6 +1762,7 @@ namespace PeltaTec
                 htmlResult += MainWindow.dict["IDS_HTML_INS_TAG_END"].ToString();
                 htmlResult += MainWindow.dict["IDS_HTML_FOOT"].ToString();
             }
+            SetReportData(htmlResult);
         }
 
         /// <summary>
