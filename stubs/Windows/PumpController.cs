@@ -38,7 +38,7 @@ namespace Windows.Devices.Bluetooth
         public readonly string mName;
         public readonly ulong mAddress;
         public readonly uint mSerial;
-        public byte[] mVersion = { 1, 0, 0 };
+        public byte[] mVersion = { (byte)'1', (byte)'0', (byte)'0' };
         public readonly List<uint> mOpsLog = new List<uint>();
 
         private readonly Dictionary<int, byte[]> mPackets = new Dictionary<int, byte[]>();

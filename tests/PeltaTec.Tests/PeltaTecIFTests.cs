@@ -78,6 +78,8 @@ namespace PeltaTec.Tests
             Assert.Equal(6, mData.noOfPumps);
             Assert.True(await RunAsync(mData, PeltaTecIF.function.DISCONNECT));
             Assert.False(mData.isConnected());
+            Assert.True(await RunAsync(mData, PeltaTecIF.function.CONNECT));
+            Assert.True(await RunAsync(mData, PeltaTecIF.function.DISCONNECT));
 
             Message.SetAccessKey(2222);
             Assert.False(await RunAsync(mData, PeltaTecIF.function.CONNECT));
