@@ -148,12 +148,12 @@ namespace PeltaTec
                 return;
 
             var assignmentText = lstPumpAssignments.SelectedItem.ToString();
-            // The pump is found by searching the row text, so if a pump name is contained in
-            // another the match is ambiguous and nothing is selected.
-            var possiblePumpNames = _pumpNames.Where(pn => assignmentText.Contains(pn)).ToList();
+            // The row text is "pump -> chemical", so the pump is the name it starts with and the
+            // chemical the name it ends with.
+            var possiblePumpNames = _pumpNames.Where(pn => assignmentText.StartsWith(pn + " -> ")).ToList();
             var pumpName = possiblePumpNames.Count() == 1 ? possiblePumpNames[0] : null;
 
-            var possibleChemicalNames = _chemicalNames.Where(cn => assignmentText.Contains(cn)).ToList();
+            var possibleChemicalNames = _chemicalNames.Where(cn => assignmentText.EndsWith(" -> " + cn)).ToList();
             var chemicalName = possibleChemicalNames.Count() == 1 ? possibleChemicalNames[0] : null;
 
             if (pumpName == null || chemicalName == null)
@@ -171,7 +171,7 @@ namespace PeltaTec
 
             var assignmentText = lstPumpAssignments.SelectedItem.ToString();
             // With no single matching pump name the delete is ignored.
-            var possiblePumpNames = _pumpNames.Where(pn => assignmentText.Contains(pn)).ToList();
+            var possiblePumpNames = _pumpNames.Where(pn => assignmentText.StartsWith(pn + " -> ")).ToList();
             var pumpDisplayName = possiblePumpNames.Count() == 1 ? possiblePumpNames[0] : null;
             if (pumpDisplayName == null)
                 return;

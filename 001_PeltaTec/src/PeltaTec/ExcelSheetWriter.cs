@@ -95,7 +95,7 @@ namespace PeltaTec
                 SetCell("B", 63, (int)MainWindow.deviceData.mAutoFS.mAutofs_mode);
                 SetCell("B", 64, MainWindow.deviceData.mAutoFS.mAutofs_accept_time / 60);
                 SetCell("B", 65, MainWindow.deviceData.mAutoFS.mAutofs_accept_time % 60);
-                SetCell("B", 66, (MainWindow.deviceData.mGlobal1.mFlushMode == 0) ? MainWindow.dict["AfterOnly"].ToString() : MainWindow.dict["DuringAndAfter"].ToString());
+                SetCell("B", 66, (MainWindow.deviceData.mGlobal1.mFlushMode == 0) ? MainWindow.dict["DuringAndAfter"].ToString() : MainWindow.dict["AfterOnly"].ToString());
                 SetCell("B", 67, (MainWindow.deviceData.mGlobal1.mSafetyStopMode == 0) ? MainWindow.dict["FlowSwitch"].ToString() : MainWindow.dict["PressureSwitch"].ToString());
                 for (int i = 0; i < 20; i++)
                 {
@@ -117,10 +117,7 @@ namespace PeltaTec
                             float temp2 = MainWindow.deviceData.mPumpCalibration.mPump[j].mPumpCalVol;
                             if (MainWindow.deviceData.mGlobal1.mLang == (byte)MainWindow.Language.eNG_US)
                             {
-                                // In US mode the calibration volume and the product are both
-                                // divided by 100, so the dosage is scaled down by 10,000 overall;
-                                // for example 250 x 4 minutes gives 1000 elsewhere but 0 after the
-                                // int cast here.
+                                // In US mode the calibration volume is held in hundredths.
                                 temp2 /= 100;
                             }
                             for (int var = 0; var < 20; ++var)
@@ -131,15 +128,8 @@ namespace PeltaTec
                                 col = (char)(68 + var);
                                 string tempCol = "";
                                 tempCol += col.ToString();
-                                // Pump timings are read with j % 5, so pumps 5-9 reuse the timings
-                                // of pumps 0-4 for dosage while the rows below use index j. The
-                                // division by 60 is integer division if the fields are integers,
-                                // so delay seconds below 60 add nothing.
-                                float dosage = (temp2 * (temp[var, i].mPump[j % 5].mRunMinutes + (temp[var, i].mPump[j % 5].mDelaySeconds / 60)));
-                                if (MainWindow.deviceData.mGlobal1.mLang == (byte)MainWindow.Language.eNG_US)
-                                {
-                                    dosage /= 100;
-                                }
+                                // Dosage is the flow rate times the run time in minutes.
+                                float dosage = (temp2 * (temp[var, i].mPump[j].mRunMinutes + (temp[var, i].mPump[j].mRunSeconds / 60f)));
                                 SetCell(tempCol, (uint)row, (int)temp[var, i].mPulseCount);
                                 SetCell(tempCol, (uint)(row + 1), (int)temp[var, i].mPump[j].mRunMinutes);
                                 SetCell(tempCol, (uint)(row + 2), (int)temp[var, i].mPump[j].mRunSeconds);
@@ -157,8 +147,7 @@ namespace PeltaTec
                 {
                     char col;
                     int row = 1;
-                    // Row is never advanced in this loop, so each pump overwrites rows 1-10 of
-                    // column C and only the last pump's values remain.
+                    // Each pump takes ten rows of column C.
                     for (int j = 0; j < 10; j++)
                     {
                         SetCell("C", (uint)row, (int)MainWindow.deviceData.mPumpCycles[0, j].mHours);
@@ -171,6 +160,7 @@ namespace PeltaTec
                         SetCell("C", (uint)(row + 7), (int)MainWindow.deviceData.mPumpCalibration.mPump[j].mLastCalDay);
                         SetCell("C", (uint)(row + 8), (int)MainWindow.deviceData.mPumpCalibration.mPump[j].mLastCalMonth);
                         SetCell("C", (uint)(row + 9), (int)MainWindow.deviceData.mPumpCalibration.mPump[j].mLastCalYear);
+                        row += 10;
                     }
                     // i runs 1 to 21 into columns D to X; i % 21 maps the last column back to
                     // cycle set 0.

@@ -1189,7 +1189,7 @@ namespace PeltaTec
                                         success = await mProgramData[prog, trig].ReadAsync((PacketType)((byte)(PacketType.PKT_PROG1A + prog * 2)), trig);
                                     }
                                     setLastError(success, "Reading Program " + (prog + 1).ToString() + " trigger " + (trig+1).ToString() + " Pumps 1 to 5");
-                                    if (noOfPumps > 5 && mGlobal1.mResetDelay != 2)
+                                    if (noOfPumps > 5 && mGlobal1.mRelayMode != 2)
                                     {
                                         if (success)
                                         {
@@ -1386,7 +1386,7 @@ namespace PeltaTec
                                         success = await mProgramData[prog, trig].ReadAsync((PacketType)((byte)(PacketType.PKT_PROG1A + prog * 2)), trig);
                                         setLastError(success, "Reading Program " + (prog + 1).ToString() + " trigger " + (trig + 1).ToString() + " Pumps 1 to 5");
                                     }
-                                    if (noOfPumps > 5 && mGlobal1.mResetDelay != 2 && success)
+                                    if (noOfPumps > 5 && mGlobal1.mRelayMode != 2 && success)
                                     {
                                         success = await mProgramData[prog, trig].ReadAsync((PacketType)((byte)(PacketType.PKT_PROG1B + prog * 2)), trig);
                                         setLastError(success, "Reading Program " + (prog + 1).ToString() + " trigger " + (trig + 1).ToString() + " Pumps 6 to 10");

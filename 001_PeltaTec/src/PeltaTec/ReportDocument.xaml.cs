@@ -323,7 +323,7 @@ namespace PeltaTec
             result += "</TR></TBODY></TABLE>";
 
             // The identity table here starts with an empty spacer cell before the serial number.
-            result += @"<FONT face=arial><TABLE cellSpacing=0 cellPadding=5 border=0><TBODY><TR><TD>&nbsp;</TD";
+            result += @"<FONT face=arial><TABLE cellSpacing=0 cellPadding=5 border=0><TBODY><TR><TD>&nbsp;</TD>";
 
             result += "<TD>" + MainWindow.dict["SerialNumber"]?.ToString() + ": " + Bluetooth.Message.LastAckMsg.mSerialNum.ToString() + "</TD><TD>&nbsp;</TD>";
             result += "<TD>" + MainWindow.dict["UnitType"]?.ToString() + ": L" + MainWindow.deviceData.noOfPumps.ToString() + "</TD><TD>&nbsp;</TD>";
@@ -789,12 +789,11 @@ namespace PeltaTec
 
                 result += "<P><B>" + MainWindow.dict["FlowNote"]?.ToString() + "</B></P>";
                 result += "<P><B><I>" + MainWindow.dict["EstimatedTRT"]?.ToString() + " ";
-                // The estimate here uses row 0 of the main cycle array, while the table above uses
-                // the row-20 shift totals.
+                // The estimate uses the row-20 totals, as the table above does.
                 for (int pump = 0; pump < MainWindow.deviceData.noOfPumps; pump++)
                     result += CalcEstimatedTime(pump + 1, MainWindow.deviceData.noOfPumps,
                         MainWindow.deviceData.mPumpCalibration.mPump[pump].mPumpCalVol,
-                        MainWindow.deviceData.mPumpCycles[0, pump].mDosage);
+                        MainWindow.deviceData.mPumpCycles[20, pump].mDosage);
                 result += "</I></B></P>";
             }
 
