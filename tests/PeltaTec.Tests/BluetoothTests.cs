@@ -40,6 +40,15 @@ namespace PeltaTec.Tests
         }
 
         [Fact]
+        public async Task TransportFailuresGiveAnEmptyReply()
+        {
+            var absent = new ObvazaBluetoothDevice() { BluetoothAddress = 0x999 };
+            Assert.False(await mUnit.ConnectToDeviceAsync(absent));
+            Assert.Empty(await mUnit.SendCommandAsync(new Poll(PollCommand.CMD_NONE)));
+            Assert.False(await new Global1().ReadAsync());
+        }
+
+        [Fact]
         public void BadChecksumIsRefused()
         {
             byte[] frame = PeltaTecMessage.CreateMessage(new byte[] { 6, 1, 2, 3 });
