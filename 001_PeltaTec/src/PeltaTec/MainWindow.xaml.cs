@@ -50,6 +50,7 @@ namespace PeltaTec
             PeltaTecIF.CommandFinished += (data, success) => Dispatcher.BeginInvoke(new Action(() => CommandDone(data, success)));
             PeltaTecIF.StatusStringChange += text => Dispatcher.BeginInvoke(new Action(() => StatusText.Text = text));
             mGlobalParameters.ProgressUpdate += progress => Progress.Value = progress;
+            // Showing data read or opened sets the mode, which raises RedrawTree.
             mGlobalParameters.RedrawTree += relayMode => BuildTree();
             PumpView.ProgramUsed += (program, used) => ShowUsedMarks();
             PumpView.TriggerUsed += (program, trigger, used) => ShowUsedMarks();
@@ -119,7 +120,7 @@ namespace PeltaTec
                     mGlobalParameters.enableUnitType();
                     if (success)
                     {
-                        ShowData();
+                        mGlobalParameters.DisplayDataReadFromDevice();
                     }
                     break;
                 case PeltaTecIF.function.DISCONNECT:
@@ -128,7 +129,7 @@ namespace PeltaTec
                 case PeltaTecIF.function.READ:
                     if (data.taskSubFunction == PeltaTecIF.subFunction.CONFIG && success)
                     {
-                        ShowData();
+                        mGlobalParameters.DisplayDataReadFromDevice();
                     }
                     if (data.taskSubFunction == PeltaTecIF.subFunction.COMMENTS)
                     {
@@ -300,12 +301,6 @@ namespace PeltaTec
 
         #region Pages and data
 
-        private void ShowData()
-        {
-            mGlobalParameters.DisplayDataReadFromDevice();
-            BuildTree();
-        }
-
         /// <summary>
         /// Global settings, then the 20 programs; in standard and hot/cold mode each program has
         /// its 10 inputs, in level mode a program is one page, and relay mode has no program pages.
@@ -401,7 +396,7 @@ namespace PeltaTec
                 MessageBox.Show(this, ex.Message, dict["ReadFailure"].ToString());
                 return;
             }
-            ShowData();
+            mGlobalParameters.DisplayDataReadFromDevice();
         }
 
         private void SaveConfiguration_Click(object sender, RoutedEventArgs e)
