@@ -265,6 +265,7 @@ namespace Windows.Devices.Bluetooth
             reply[0] = type;
             BitConverter.GetBytes(mSerial).CopyTo(reply, 1);
             mVersion.CopyTo(reply, 10);
+            BitConverter.GetBytes((ushort)mRecords[0x05].Count).CopyTo(reply, 13);
             return reply;
         }
 

@@ -166,6 +166,7 @@ namespace PeltaTec.Tests
                 mController.Store(new Cycles() { mCurrentProgram = location, mMemLocation = location }.ToByteArray());
             }
             Assert.True(await RunAsync(mData, PeltaTecIF.function.CONNECT));
+            Assert.Equal(3, Message.LastAckMsg.mTotalCycles);
             Assert.True(await RunAsync(mData, PeltaTecIF.function.READ, PeltaTecIF.subFunction.WASH_STATS));
             Assert.Equal(77, mData.mWashStats.mData[0]);
             Assert.True(await RunAsync(mData, PeltaTecIF.function.READ_CYCLES, PeltaTecIF.subFunction.CYC_CYCLES));
