@@ -1074,6 +1074,16 @@ namespace PeltaTec
                     mPumpCyclesShift3[MAX_PROGRAMS, pump].mCycles += mPumpCyclesShift3[prog, pump].mCycles;
                 }
             }
+            // The laundry report reads the sums as PumpCycles.FromByteArray packs them into mDosage.
+            foreach (PumpCycles[,] shift in new[] { mPumpCycles, mPumpCyclesShift2, mPumpCyclesShift3 })
+            {
+                foreach (PumpCycles entry in shift)
+                {
+                    entry.mHours = (ushort)(entry.mDosage >> 16);
+                    entry.mMins = (byte)(entry.mDosage >> 8);
+                    entry.mSecs = (byte)entry.mDosage;
+                }
+            }
 
             CommandFinished(this, success);
             commandActive = false;
@@ -1086,23 +1096,17 @@ namespace PeltaTec
             if (connected)
             {
                 StatusStringChange(MainWindow.dict["ReadingPumpCalibration"].ToString());
-                success &= await mPumpCalibration.ReadAsync();
+                success &= await currentCalibration.ReadAsync();
                 setLastError(success, "Reading Pump Cal 1-5");
                 if (success && noOfPumps>5)
                 {
-                    success &= await mPumpCalibration.ReadAsync(false);
+                    success &= await currentCalibration.ReadAsync(false);
                     setLastError(success, "Reading Pump Cal 6-10");
                 }
             }
             else
             {
                 success = false;
-            }
-            if (success)
-            {
-                PumpCal.mSaveRestore = true;
-                currentCalibration.FromByteArray(mPumpCalibration.ToByteArray());
-                PumpCal.mSaveRestore = false;
             }
             CommandFinished(this, success);
             commandActive = false;
@@ -1491,7 +1495,9 @@ namespace PeltaTec
                 }
                 if (success)
                 {
+                    PumpCal.mSaveRestore = true;
                     currentCalibration.FromByteArray(mPumpCalibration.ToByteArray());
+                    PumpCal.mSaveRestore = false;
                 }
                 if (rdwrProgramNamesEnable || rdwrPumpNameEnable || (rdwrCommentsEnable && rdwrCommentsReplace))
                 {
@@ -1594,6 +1600,11 @@ namespace PeltaTec
                                 }
                             }
                         }
+                    }
+                    if (success)
+                    {
+                        success &= await mProgEnable.WriteAsync();
+                        setLastError(success, "Writing Program Enable");
                     }
                     if (DravoRia.RelayMode.IsStandardMode(mGlobal1.mRelayMode)==false && success && hasLevelModeSupport)
                     {
