@@ -56,7 +56,7 @@ namespace PeltaTec
             PumpView.TriggerUsed += (program, trigger, used) => ShowUsedMarks();
             LevelMode.ProgramUsed += (program, used) => ShowUsedMarks();
 
-            BuildTree();
+            mGlobalParameters.DisplayDataReadFromDevice();
 
             string file = string.IsNullOrEmpty(App.AssociatedFileName) ? App.Args?[0] : App.AssociatedFileName;
             if (file != null)
@@ -145,7 +145,7 @@ namespace PeltaTec
                     if (data.taskSubFunction == PeltaTecIF.subFunction.CALIBRATION && success
                         && new FlowRates() { Owner = this }.ShowDialog() == true)
                     {
-                        RunWhenIdle(() => WriteConfiguration(true));
+                        RunWhenIdle(() => WriteConfiguration(() => deviceData.rdwrCalibration = true));
                     }
                     break;
                 case PeltaTecIF.function.WRITE:
@@ -187,7 +187,10 @@ namespace PeltaTec
 
         private void ScanAndConnect_Click(object sender, RoutedEventArgs e)
         {
-            RunCommand(PeltaTecIF.function.SCAN_AND_CONNECT);
+            if (AskAccessCode())
+            {
+                RunCommand(PeltaTecIF.function.SCAN_AND_CONNECT);
+            }
         }
 
         private void Connect_Click(object sender, RoutedEventArgs e)
@@ -197,13 +200,25 @@ namespace PeltaTec
             {
                 return;
             }
+            if (AskAccessCode())
+            {
+                RunCommand(PeltaTecIF.function.CONNECT);
+            }
+        }
+
+        /// <summary>
+        /// The access code typed is the key that unlocks the unit.
+        /// </summary>
+        private bool AskAccessCode()
+        {
             Password password = new Password() { Owner = this };
             ushort accessCode;
             if (password.ShowDialog() == true && ushort.TryParse(password.passwordBox.Password, out accessCode))
             {
                 Message.SetAccessKey(accessCode);
-                RunCommand(PeltaTecIF.function.CONNECT);
+                return true;
             }
+            return false;
         }
 
         private void Disconnect_Click(object sender, RoutedEventArgs e)
@@ -219,23 +234,24 @@ namespace PeltaTec
 
         private void Write_Click(object sender, RoutedEventArgs e)
         {
-            WriteConfiguration(false);
+            WriteConfiguration();
         }
 
         /// <summary>
-        /// Writes the parts chosen, or only the calibration; a successful write is verified.
+        /// Writes the parts chosen, or only the part that onlyPart chooses; a successful write is verified.
         /// </summary>
-        private void WriteConfiguration(bool calibrationOnly)
+        private void WriteConfiguration(Action onlyPart = null)
         {
             // Moving the focus off the comments box stores its text in the comment list.
             Programs.Focus();
             mGlobalParameters.SetMainData();
             SetReadWriteParts();
-            if (calibrationOnly)
+            if (onlyPart != null)
             {
                 deviceData.rdwrFormulaData = deviceData.rdwrProgramNamesEnable = deviceData.rdwrPumpNameEnable = false;
                 deviceData.rdwrCommentsEnable = deviceData.rdwrUnitDescription = deviceData.rdwrSerialNoEnable = false;
-                deviceData.rdwrCalibration = true;
+                deviceData.rdwrCalibration = false;
+                onlyPart();
             }
             RunCommand(PeltaTecIF.function.WRITE, PeltaTecIF.subFunction.CONFIG);
         }
@@ -251,10 +267,12 @@ namespace PeltaTec
             RunCommand(PeltaTecIF.function.READ, PeltaTecIF.subFunction.COMMENTS);
         }
 
+        /// <summary>
+        /// Replacing erases the names area, so WriteConfig writes back the names it erases.
+        /// </summary>
         private void WriteComments_Click(object sender, RoutedEventArgs e)
         {
-            Programs.Focus();
-            RunCommand(PeltaTecIF.function.WRITE, PeltaTecIF.subFunction.COMMENTS);
+            WriteConfiguration(() => deviceData.rdwrCommentsEnable = deviceData.rdwrCommentsReplace = true);
         }
 
         private void AppendComments_Click(object sender, RoutedEventArgs e)
