@@ -481,10 +481,12 @@ namespace PeltaTec
 		{
 			// The device data is reset only when the mode actually changes, so re-selecting the
 			// current mode or refreshing from the device keeps the loaded data.
+			// A reset is shown at once.
 			if (MainWindow.deviceData.mGlobal1.mRelayMode != 0)
 			{
 				MainWindow.deviceData.mGlobal1.mRelayMode = 0;
 				MainWindow.deviceData.ResetData(false);
+				DisplayDataReadFromDevice();
 			}
 
 			if (initialiseComplete || sender == null)
@@ -507,6 +509,7 @@ namespace PeltaTec
 			{
 				MainWindow.deviceData.mGlobal1.mRelayMode = 3;
 				MainWindow.deviceData.ResetData(false);
+				DisplayDataReadFromDevice();
 			}
 
 			if (initialiseComplete || sender == null)
@@ -549,6 +552,7 @@ namespace PeltaTec
 				MainWindow.deviceData.mGlobal1.mRelayMode = 2;
 				// Level mode is the only mode that resets with true.
 				MainWindow.deviceData.ResetData(true);
+				DisplayDataReadFromDevice();
 			}
 			if (initialiseComplete || sender == null)
 			{

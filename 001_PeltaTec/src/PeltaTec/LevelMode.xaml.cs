@@ -222,10 +222,10 @@ namespace PeltaTec
                 MainWindow.deviceData.mProgramData[activeProgram, pump].mPump[level].mEnabled = 0; // set it to disabled in file data here
 
                 for (int i = 0; i < noOfLevels; i++)
-                    if (MainWindow.deviceData.mProgramData[activeProgram, activeTrigger].mPump[i].mEnabled != 0)
+                    if (MainWindow.deviceData.mProgramData[activeProgram, pump].mPump[i].mEnabled != 0)
                         noPumpsEnabled = false;
                 if (noPumpsEnabled)
-                    MainWindow.deviceData.mProgEnable._programInputStatus.ResetIsActiveBool(activeProgram, activeTrigger);//set it in the enabled section too
+                    MainWindow.deviceData.mProgEnable._programInputStatus.ResetIsActiveBool(activeProgram, pump);//set it in the enabled section too
 
 
                 for (int x = 0; x < 4; x++)//gray out the 4 textboxes
@@ -261,7 +261,7 @@ namespace PeltaTec
 
             if (GetPump(sender, ref pump, ref level, ref tbox))
             {
-                MainWindow.deviceData.mProgEnable._programInputStatus.SetIsActiveBool(activeProgram, level);
+                MainWindow.deviceData.mProgEnable._programInputStatus.SetIsActiveBool(activeProgram, pump);
                 MainWindow.deviceData.mProgramData[activeProgram, pump].mPump[level].mEnabled = 1; // set it to enabled in file data here
 
                 for (int i = 0; i < 4; i++)//enable the 4 textboxes
