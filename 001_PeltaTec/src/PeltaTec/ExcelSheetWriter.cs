@@ -18,6 +18,9 @@ namespace PeltaTec
 
         public ExcelSheetWriter(string filename, int reportType, string worksNumber, int source)
         {
+            if (Message.LastAckMsg == null)
+                Message.LastAckMsg = new Ack();
+
             // The template is opened read-only and every top-level part is copied into the new
             // macro-enabled file, so the output keeps the template's sheets, styles and macros.
             using (SpreadsheetDocument doc = SpreadsheetDocument.Open("Resources/PeltatecUK.xlsm", false))

@@ -499,10 +499,10 @@ namespace PeltaTec
             /* Program settings. */
             for (int prgs = 0; prgs < 20; prgs++) 
             {
-                // The program table layout depends on the relay mode. Mode 0 lists up to 10 input
-                // lines with pulse counts. Mode 2 lists levels. Any other mode prints no program
-                // sections at all.
-                if (MainWindow.deviceData.mGlobal1.mRelayMode == 0)
+                // The program table layout depends on the relay mode. The standard modes (0 and 3)
+                // list up to 10 input lines with pulse counts. Mode 2 lists levels. Relay mode
+                // prints no program sections at all.
+                if (DravoRia.RelayMode.IsStandardMode(MainWindow.deviceData.mGlobal1.mRelayMode))
                 {
                     if (MainWindow.deviceData.mProgEnable._programInputStatus.GetIsProgramActiveBool(prgs))
                     {
@@ -945,6 +945,10 @@ namespace PeltaTec
         /// </summary>
         public void SaveFile()
         {
+            if (myReport.Document == null)
+            {
+                return;
+            }
             Microsoft.Win32.SaveFileDialog fileDlg = new Microsoft.Win32.SaveFileDialog();
             fileDlg.FileName = "Report"; // Default file name
             fileDlg.DefaultExt = ""; // Default file extension
@@ -971,7 +975,10 @@ namespace PeltaTec
             // The browser's own print command is used. The true argument asks it to show its print
             // dialog.
             dynamic doc = myReport.Document;
-            doc.execCommand("Print", true, null);
+            if (doc != null)
+            {
+                doc.execCommand("Print", true, null);
+            }
         }
         /// <summary>
         /// This parses back the comment paragraph written by the report builders. It relies on the
@@ -1082,6 +1089,9 @@ namespace PeltaTec
             string htmlResult = "";
             bool showAllCyclesList = true;
 
+            if (Bluetooth.Message.LastAckMsg == null)
+                Bluetooth.Message.LastAckMsg = new Bluetooth.Ack();
+
             // These are local constants. REPORT_TYPE_AUTO is always 1, so the serial, type and
             // version header is always written.
             int REPORT_TYPE_STATUS = 3;
@@ -1181,7 +1191,6 @@ namespace PeltaTec
 
                 htmlResult += MainWindow.dict["IDS_HTML_TABLEHEAD_END"].ToString();
 
-                htmlResult += MainWindow.dict["IDS_HTML_PUMP_START"].ToString();
                 // The pump column letter is the fifth character of the pump-start fragment. It is
                 // prefixed to the two-digit pump number, as in "P01".
                 string AlphaPump = MainWindow.dict["IDS_HTML_PUMP_START"].ToString().Substring(4, 1);
@@ -1196,7 +1205,8 @@ namespace PeltaTec
                     htmlResult += MainWindow.dict["IDS_HTML_TABLEHEAD_END"].ToString();
                 }
 
-                // Four rows are written: three flush valves followed by the "none" row.
+                // Four rows are written: three flush valves followed by the "none" row. Row i
+                // marks the pumps whose mFVpump is i + 1, and the last row those with 0.
                 for (byte i = 0; i < 4; i++)
                 {
                     htmlResult += MainWindow.dict["IDS_HTML_TABLE_ROW_START"].ToString();
@@ -1220,7 +1230,7 @@ namespace PeltaTec
                         htmlResult += MainWindow.dict["IDS_HTML_TABLEITEM_START"].ToString();
 
                         htmlResult += String.Format("<p align=\"Center\">");
-                        if (MainWindow.deviceData.mGlobal2.mFVpump[j] == i)
+                        if (MainWindow.deviceData.mGlobal2.mFVpump[j] == (i + 1) % 4)
                         {
                             htmlResult += String.Format("X");
                         }
@@ -1400,12 +1410,12 @@ namespace PeltaTec
                 {
                     NameString = NameString + c.mComment;
                 }
-                NameString.Replace("\\", " ");
-                NameString.Replace("&", "+");
-                NameString.Replace("<", "(");
-                NameString.Replace(">", ")");
-                NameString.Replace(";", ":");
-                NameString.Replace("\r\n", ";  ");
+                NameString = NameString.Replace("\\", " ");
+                NameString = NameString.Replace("&", "+");
+                NameString = NameString.Replace("<", "(");
+                NameString = NameString.Replace(">", ")");
+                NameString = NameString.Replace(";", ":");
+                NameString = NameString.Replace("\r\n", ";  ");
                 htmlResult += NameString;
                 htmlResult += MainWindow.dict["IDS_HTML_INS_TAG_END"].ToString();
                 htmlResult += MainWindow.dict["IDS_HTML_FOOT"].ToString();
@@ -1751,12 +1761,12 @@ namespace PeltaTec
                 {
                     NameString = NameString + c.mComment;
                 }
-                NameString.Replace("\\", " ");
-                NameString.Replace("&", "+");
-                NameString.Replace("<", "(");
-                NameString.Replace(">", ")");
-                NameString.Replace(";", ":");
-                NameString.Replace("\r\n", ";  ");
+                NameString = NameString.Replace("\\", " ");
+                NameString = NameString.Replace("&", "+");
+                NameString = NameString.Replace("<", "(");
+                NameString = NameString.Replace(">", ")");
+                NameString = NameString.Replace(";", ":");
+                NameString = NameString.Replace("\r\n", ";  ");
                 htmlResult += NameString;
                 htmlResult += MainWindow.dict["IDS_HTML_INS_TAG_END"].ToString();
                 htmlResult += MainWindow.dict["IDS_HTML_FOOT"].ToString();
