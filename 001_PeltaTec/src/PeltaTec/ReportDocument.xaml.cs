@@ -982,8 +982,8 @@ namespace PeltaTec
         }
         /// <summary>
         /// This parses back the comment paragraph written by the report builders. It relies on the
-        /// exact marker "&lt;P class=comment&gt;" with no quotes, the form UsageReport and
-        /// FilteredUsageReport write.
+        /// exact marker "&lt;P class=comment&gt;" with no quotes, the form the usage and laundry
+        /// reports write.
         /// </summary>
         public void ExtractCommentsFromReport(string html)
         {
