@@ -1074,14 +1074,20 @@ namespace PeltaTec
                     mPumpCyclesShift3[MAX_PROGRAMS, pump].mCycles += mPumpCyclesShift3[prog, pump].mCycles;
                 }
             }
-            // The laundry report reads the sums as PumpCycles.FromByteArray packs them into mDosage.
+            // The laundry report reads a calibrated pump's sum (a volume) as PumpCycles.FromByteArray
+            // packs it into mDosage, and an uncalibrated pump's sum (run seconds) as a time.
             foreach (PumpCycles[,] shift in new[] { mPumpCycles, mPumpCyclesShift2, mPumpCyclesShift3 })
             {
-                foreach (PumpCycles entry in shift)
+                for (int prog = 0; prog <= MAX_PROGRAMS; prog++)
                 {
-                    entry.mHours = (ushort)(entry.mDosage >> 16);
-                    entry.mMins = (byte)(entry.mDosage >> 8);
-                    entry.mSecs = (byte)entry.mDosage;
+                    for (int pump = 0; pump < MAX_PUMPS; pump++)
+                    {
+                        PumpCycles entry = shift[prog, pump];
+                        bool packed = GetPumpFlowrate(pump) != 0;
+                        entry.mHours = (ushort)(packed ? entry.mDosage >> 16 : entry.mDosage / 3600);
+                        entry.mMins = (byte)(packed ? entry.mDosage >> 8 : (entry.mDosage / 60) % 60);
+                        entry.mSecs = (byte)(packed ? entry.mDosage : entry.mDosage % 60);
+                    }
                 }
             }
 

@@ -404,9 +404,8 @@ namespace PeltaTec
             result += "<TR><TD>" + "<B>" + MainWindow.dict["FlushValve"]?.ToString() + "</B></TD><TD>&nbsp;</TD>";
             for (int i = 0; i < MainWindow.deviceData.noOfPumps; i++)
             {
-                // The column labels are built from the zero-based index, so the first pump column
-                // reads "P00".
-                result += "<TD>" + "<B>P" + i.ToString("D2") + "</B></TD>";
+                // Pumps are numbered from 1, so the first pump column reads "P01".
+                result += "<TD>" + "<B>P" + (i + 1).ToString("D2") + "</B></TD>";
             }
 
             result += "<TR><TD>&nbsp;</TD><TD><B>FV01</B></TD>";
@@ -1363,9 +1362,10 @@ namespace PeltaTec
                                     htmlResult += MainWindow.dict["IDS_HTML_PROG_DATALINE"].ToString();
 
                                     // A calibration of 0 means the dose is shown as run time.
-                                    // Otherwise the calibration value is printed as the dose, in
-                                    // hundredths for US units.
+                                    // Otherwise the dose, stored as mRunMinutes * 256 + mRunSeconds,
+                                    // is printed, in hundredths for US units.
                                     uint Tmp = MainWindow.deviceData.GetPumpCalibration(pump).mPumpCalVol;
+                                    uint dose = (uint)(info.mRunMinutes * 256 + info.mRunSeconds);
                                     if (Tmp == 0)
                                     {
                                         htmlResult += String.Format("<td>{0:00}</td><td>{1}</td><td>{2}</td><td>{3}m:{4:00}s</td><td>{5}m:{6:00}s</td></tr>",
@@ -1378,13 +1378,13 @@ namespace PeltaTec
                                         {
                                             htmlResult += String.Format("<td>{0:00}</td><td>{1}</td><td>{2}</td><td>{3}m:{4:00}s</td><td>{5:######.00} ffl oz</td></tr>",
                                             line + 1, MainWindow.deviceData.mProgramData[progNo, line].mPulseCount, pump + 1,
-                                            info.mDelayMinutes, info.mDelaySeconds, Tmp / 100.0);
+                                            info.mDelayMinutes, info.mDelaySeconds, dose / 100.0);
                                         }
                                         else
                                         {
                                             htmlResult += String.Format("<td>{0:00}</td><td>{1}</td><td>{2}</td><td>{3}m:{4:00}s</td><td>{5:000}ml</td></tr>",
                                             line + 1, MainWindow.deviceData.mProgramData[progNo, line].mPulseCount, pump + 1,
-                                            info.mDelayMinutes, info.mDelaySeconds, (double)Tmp);
+                                            info.mDelayMinutes, info.mDelaySeconds, (double)dose);
                                         }
                                     }
                                     has2 = true;
@@ -1437,7 +1437,7 @@ namespace PeltaTec
                 {
                     if (IsLangAmerican())
                         htmlResult += String.Format(" From - {0} To - {1}", MainWindow.deviceData.shifts.startDate.ToString("MM/dd/yyyy"),
-                            MainWindow.deviceData.shifts.endDate.ToString("dd/MM/yyyy"));
+                            MainWindow.deviceData.shifts.endDate.ToString("MM/dd/yyyy"));
                     else
                         htmlResult += String.Format(" From - {0} To - {1}", MainWindow.deviceData.shifts.startDate.ToString("dd/MM/yyyy"),
                             MainWindow.deviceData.shifts.endDate.ToString("dd/MM/yyyy"));
@@ -1543,11 +1543,10 @@ namespace PeltaTec
                         hours += (mins / 60);
                         mins = (byte)(mins % 60);
                         secs = (byte)(secs % 60);
-                        string AlphaTxt = MainWindow.dict["IDS_MIN_SEC"].ToString();
                         // For uncalibrated pumps, the warning value is this pump's total run time
                         // in seconds.
                         PrintWarningHours[pump] = ((hours * 3600) + (mins * 60) + secs); // total time in seconds.
-                        htmlResult += String.Format("{0:00}:{1:00} {2}", hours, mins, AlphaTxt);
+                        htmlResult += printTimeData(PrintWarningHours[pump]);
                     }
                     htmlResult += MainWindow.dict["IDS_HTML_PUMPCYCLES_CYCLES"].ToString();
 
@@ -1587,9 +1586,9 @@ namespace PeltaTec
                         }
                         else
                         {
-                            htmlResult += String.Format("<tr><td>{0}: <b>{1:######.00} {2}</b>  ({3:00}/{4:00}/{5:00})</td></tr>",
+                            htmlResult += String.Format("<tr><td>{0}: <b>{1} {2}</b>  ({3:00}/{4:00}/{5:00})</td></tr>",
                             flowrate,
-                             (double)MainWindow.deviceData.GetPumpFlowrate(pump) / 100, mlmin,
+                             MainWindow.deviceData.GetPumpFlowrate(pump), mlmin,
                              MainWindow.deviceData.GetPumpCalibration(pump).mLastCalDay,
                              MainWindow.deviceData.GetPumpCalibration(pump).mLastCalMonth,
                              MainWindow.deviceData.GetPumpCalibration(pump).mLastCalYear
@@ -1688,7 +1687,7 @@ namespace PeltaTec
                     {
                         if (IsLangAmerican())
                             htmlResult += String.Format(" From - {0} To - {1}", MainWindow.deviceData.shifts.startDate.ToString("MM/dd/yyyy"),
-                                MainWindow.deviceData.shifts.endDate.ToString("dd/MM/yyyy"));
+                                MainWindow.deviceData.shifts.endDate.ToString("MM/dd/yyyy"));
                         else
                             htmlResult += String.Format(" From - {0} To - {1}", MainWindow.deviceData.shifts.startDate.ToString("dd/MM/yyyy"),
                             MainWindow.deviceData.shifts.endDate.ToString("dd/MM/yyyy"));
@@ -1700,8 +1699,8 @@ namespace PeltaTec
                     if (MainWindow.deviceData.shifts.noOfShifts != 0)
                     {
                         htmlResult += String.Format("<b> SHIFT 1 &nbsp;&nbsp;&nbsp; start time = {0:00}:{1:00} &nbsp;&nbsp;&nbsp; end time = {2:00}:{3:00}</b><br />",
-                            MainWindow.deviceData.shifts.start[0] / 60, MainWindow.deviceData.shifts.start[0],
-                            MainWindow.deviceData.shifts.end[0] / 60, MainWindow.deviceData.shifts.end[0]);
+                            MainWindow.deviceData.shifts.start[0] / 3600, (MainWindow.deviceData.shifts.start[0] / 60) % 60,
+                            (MainWindow.deviceData.shifts.end[0] + 1) / 3600, ((MainWindow.deviceData.shifts.end[0] + 1) / 60) % 60);
                     }
                     htmlResult += MainWindow.dict["IDS_HTML_PUMPCYCLES_TBL_START"].ToString();
                     for (byte pump = 0; pump < noOfPumpsLocal; pump++)
@@ -1722,8 +1721,8 @@ namespace PeltaTec
                     if (MainWindow.deviceData.shifts.noOfShifts != 0)
                     {
                         htmlResult += String.Format("<b> SHIFT 2 &nbsp;&nbsp;&nbsp; start time = {0:00}:{1:00} &nbsp;&nbsp;&nbsp; end time = {2:00}:{3:00}</b><br />",
-                          MainWindow.deviceData.shifts.start[1] / 60, MainWindow.deviceData.shifts.start[1],
-                          MainWindow.deviceData.shifts.end[1] / 60, MainWindow.deviceData.shifts.end[1]);
+                          MainWindow.deviceData.shifts.start[1] / 3600, (MainWindow.deviceData.shifts.start[1] / 60) % 60,
+                          (MainWindow.deviceData.shifts.end[1] + 1) / 3600, ((MainWindow.deviceData.shifts.end[1] + 1) / 60) % 60);
                         htmlResult += MainWindow.dict["IDS_HTML_PUMPCYCLES_TBL_START"].ToString();
                         for (byte pump = 0; pump < noOfPumpsLocal; pump++)
                         {
@@ -1734,20 +1733,17 @@ namespace PeltaTec
                         htmlResult += MainWindow.dict["IDS_HTML_PUMPCYCLES_TBL_END"].ToString();
                     }
 
-                    // The third shift table is written only when noOfShifts is exactly 2.
-                    if (MainWindow.deviceData.shifts.noOfShifts == 2)
+                    if (MainWindow.deviceData.shifts.noOfShifts == 3)
                     {
                         htmlResult += String.Format("<b> SHIFT 3 &nbsp;&nbsp;&nbsp; start time = {0:00}:{1:00} &nbsp;&nbsp;&nbsp; end time = {2:00}:{3:00}</b><br />",
-                            MainWindow.deviceData.shifts.start[2] / 60, MainWindow.deviceData.shifts.start[2],
-                            MainWindow.deviceData.shifts.end[2] / 60, MainWindow.deviceData.shifts.end[2]);
+                            MainWindow.deviceData.shifts.start[2] / 3600, (MainWindow.deviceData.shifts.start[2] / 60) % 60,
+                            (MainWindow.deviceData.shifts.end[2] + 1) / 3600, ((MainWindow.deviceData.shifts.end[2] + 1) / 60) % 60);
                         htmlResult += MainWindow.dict["IDS_HTML_PUMPCYCLES_TBL_START"].ToString();
                         for (byte pump = 0; pump < noOfPumpsLocal; pump++)
                         {
                             htmlResult += MainWindow.dict["IDS_HTML_PUMPCYCLES_PUMP"].ToString();
                             htmlResult += String.Format("{0:00} ", (pump + 1));
                             htmlResult += printUsageData(prog, pump, MainWindow.deviceData.mPumpCyclesShift3[prog, pump]);
-
-                            htmlResult += MainWindow.dict["IDS_HTML_PUMPCYCLES_CYCLES"].ToString();
                         }
                         htmlResult += MainWindow.dict["IDS_HTML_PUMPCYCLES_TBL_END"].ToString();
                     }
