@@ -1537,12 +1537,6 @@ namespace PeltaTec
                     {
                         htmlResult += MainWindow.dict["IDS_HTML_PUMPCYCLES_TIME"].ToString();
 
-                        // Seconds and minutes are carried upward before being wrapped. For
-                        // example, hours=0, mins=70, secs=125 becomes 1 h, 12 min, 5 s, or 4325 s.
-                        mins += secs / 60;
-                        hours += (mins / 60);
-                        mins = (byte)(mins % 60);
-                        secs = (byte)(secs % 60);
                         // For uncalibrated pumps, the warning value is this pump's total run time
                         // in seconds.
                         PrintWarningHours[pump] = ((hours * 3600) + (mins * 60) + secs); // total time in seconds.
