@@ -73,7 +73,7 @@ namespace Obvaza.Bluetooth
             StreamingContext context)
         {
             info.AddValue("PktID", this.mPktID);
-            info.AddValue("Program", this.mSection);
+            info.AddValue("Section", this.mSection);
             info.AddValue("Name", this.mCustomerName);
         }
 
@@ -86,13 +86,13 @@ namespace Obvaza.Bluetooth
         }
 
         /// <summary>
-        /// Fills the name buffer directly; mCustomerName and mSection keep their defaults.
+        /// Sets the name; mSection keeps its default.
         /// </summary>
         public CustomerName(string name)
         {
             this.mPktID = 11;
             this.mMaxStringLen = MAX_CUSTOMER_NAME;
-            ByteArrayFromString(this.mName, name);
+            this.mCustomerName = name;
         }
 
         /// <summary>
@@ -117,7 +117,7 @@ namespace Obvaza.Bluetooth
         public async Task<bool> WriteAsync(string name, bool firstString)
         {
             this.mSection = (byte)(firstString == true ? 0 : 1);
-            ByteArrayFromString(this.mName, name);
+            this.mCustomerName = name;
 
             return await this.WriteAsync(this.ToByteArray());
         }

@@ -126,7 +126,7 @@ namespace Obvaza.Bluetooth
 
         /// <summary>
         /// Compares every byte of data against verifyData except offsets 5 to 7 (reserved), 10 to
-        /// 14 (access-code bytes) and 25 to 27 (last-erased date). data must not be longer than
+        /// 15 (access-code bytes) and 25 to 27 (last-erased date). data must not be longer than
         /// verifyData, or indexing throws.
         /// </summary>
         public override bool VerifyData(byte[] data)
@@ -134,7 +134,7 @@ namespace Obvaza.Bluetooth
             for (int i = 0; i < data.Length; i++)
             {
                 if (i < 5 || i > 7) // These bytes are ignored by verify
-                    if (i < 10 || i > 14)
+                    if (i < 10 || i > 15)
                         if (i < 25 || i > 27)
                             if (data[i] != verifyData[i])
                                 return false;

@@ -36,7 +36,7 @@ namespace Obvaza.Bluetooth
         protected PumpCycles(SerializationInfo info, StreamingContext context)
         {
             mCycles = info.GetUInt16("mCycles");
-            mHours  = info.GetByte ("mHours");
+            mHours  = info.GetUInt16("mHours");
             mMins   = info.GetByte ("mMins");
             mSecs   = info.GetByte ("mSecs");
         }
@@ -695,14 +695,10 @@ namespace Obvaza.Bluetooth
         public byte mDisable_bstar;
         public byte mAlarm_test;
 
-        /// <summary>
-        /// Rebuilds mRun_pump from a UTF-8 string, so its length follows that string rather than
-        /// staying at 10 bytes.
-        /// </summary>
         protected DiagnosticCmd(SerializationInfo info, StreamingContext context)
         {
             mPktID                  = info.GetByte("mPktID");
-            mRun_pump               = System.Text.Encoding.UTF8.GetBytes(info.GetString("mRun_pump"));
+            mRun_pump               = (byte[])info.GetValue("mRun_pump", typeof(byte[]));
             mToggle_pstop_high      = info.GetByte("mToggle_pstop_high");
             mToggle_pstop_low       = info.GetByte("mToggle_pstop_low");
             mRreset_micro           = info.GetByte("mRreset_micro");
@@ -720,7 +716,7 @@ namespace Obvaza.Bluetooth
             info.AddValue("mToggle_pstop_low",  mToggle_pstop_low);
             info.AddValue("mRreset_micro",      mRreset_micro);
             info.AddValue("mDisable_bstar",     mDisable_bstar);
-            info.AddValue("mDelaySeconds",      mAlarm_test);
+            info.AddValue("mAlarm_test",        mAlarm_test);
         }
 
         public DiagnosticCmd()

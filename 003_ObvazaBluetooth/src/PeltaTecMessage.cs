@@ -52,8 +52,7 @@ namespace Obvaza.Bluetooth
             bool flag = false;
             ushort usChecksum, calChecksum = 0;
 
-            // One byte longer than the 32 bytes copied, so the last byte is always zero.
-            byte[] byteMsg = new byte[33];
+            byte[] byteMsg = new byte[32];
 
             //Check for correct start bytes
             if (messageData[0] == STX)

@@ -111,7 +111,7 @@ namespace Obvaza.Bluetooth
 
         public async Task<bool> WriteAsync(String name)
         {
-            ByteArrayFromString(this.mName, name);
+            this.mUnitName = name;
 
             return await this.WriteAsync(this.ToByteArray());
         }

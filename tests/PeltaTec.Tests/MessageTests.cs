@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading.Tasks;
 using Obvaza.Bluetooth;
 using Xunit;
@@ -121,6 +123,35 @@ namespace PeltaTec.Tests
             Assert.Equal("first line of twenty-fou", first.mComment);
             Assert.Equal("second", second.mComment);
             Assert.False(await new Comment().ReadAsync(3));
+        }
+
+        [Fact]
+        public async Task NamesGivenToWriteAreSent()
+        {
+            await ConnectAsync();
+            Assert.True(await new UnitName().WriteAsync("Line 2"));
+            Assert.True(await new CustomerName().WriteAsync("Laundry Ltd", false));
+
+            var unit = new UnitName();
+            Assert.True(await unit.ReadAsync());
+            Assert.Equal("Line 2", unit.mUnitName);
+            var customer = new CustomerName();
+            Assert.True(await customer.ReadAsync(false));
+            Assert.Equal("Laundry Ltd", customer.mCustomerName);
+        }
+
+        [Fact]
+        public void MessagesSurviveSerialization()
+        {
+            var formatter = new BinaryFormatter();
+            using (var stream = new MemoryStream())
+            {
+                formatter.Serialize(stream, new PumpCycles() { mCycles = 4, mHours = 300 });
+                formatter.Serialize(stream, new CustomerName("Laundry Ltd"));
+                stream.Position = 0;
+                Assert.Equal(300, ((PumpCycles)formatter.Deserialize(stream)).mHours);
+                Assert.Equal("Laundry Ltd", ((CustomerName)formatter.Deserialize(stream)).mCustomerName);
+            }
         }
 
         [Fact]
