@@ -46,11 +46,6 @@ namespace PeltaTec.Tests
                 {
                     await Task.Delay(10);
                 }
-                if (function == PeltaTecIF.function.CONNECT)
-                {
-                    // Connect reads the customer names again after it has reported.
-                    await Task.Delay(200);
-                }
                 return finished.Task.Result;
             }
             finally
@@ -73,7 +68,13 @@ namespace PeltaTec.Tests
         {
             mController.Store(new Global1() { mUnitType = 5, mAccessCode1 = 1111, mAccessCode2 = 4242 }.ToByteArray());
             Message.SetAccessKey(4242);
+            // Nothing is read after the report: a name stored then stays unread.
+            Action<PeltaTecIF, bool> rename = (sender, success) => mController.Store(new CustomerName("Renamed").ToByteArray());
+            PeltaTecIF.CommandFinished += rename;
             Assert.True(await RunAsync(mData, PeltaTecIF.function.CONNECT));
+            PeltaTecIF.CommandFinished -= rename;
+            await Task.Delay(200);
+            Assert.Equal("", mData.mCustomerName.mCustomerName);
             Assert.True(mData.isConnected());
             Assert.Equal(6, mData.noOfPumps);
             Assert.True(await RunAsync(mData, PeltaTecIF.function.DISCONNECT));
@@ -194,6 +195,7 @@ namespace PeltaTec.Tests
             Assert.Equal(33, restored.mProgramData[2, 4].mPump[8].mRunSeconds);
             Assert.Equal(saved, restored.SaveSystemData());
             Assert.False(ProgramData.mSaveRestore);
+            Assert.False(restored.RestoreSystemData(Convert.FromBase64String(saved).Take(100).ToArray()));
         }
 
         [Fact]

@@ -68,7 +68,9 @@ namespace PeltaTec
                             totalSeconds = (totalSeconds * (int)(toWeight)) / (int)(fromWeight);
 
                             // Example: a count of 300 is stored as low byte 44 and high byte 1;
-                            // the casts keep only the low 8 bits.
+                            // counts above 65535 are stored as 65535.
+                            if (totalSeconds > 65535)
+                                totalSeconds = 65535;
                             MainWindow.deviceData.mProgramData[program, step].mPump[pump].mRunSeconds = (byte)(totalSeconds % 256);
                             MainWindow.deviceData.mProgramData[program, step].mPump[pump].mRunMinutes = (byte)(totalSeconds / 256);
                         }
@@ -79,8 +81,8 @@ namespace PeltaTec
 
         private void Recalculate_Click(object sender, RoutedEventArgs e)
         {
-            // Both fields start at "1" and are reset to "1" when focus leaves on unparsable text,
-            // so these conversions normally get digits.
+            // Both fields start at "1" and are reset to "1" when focus leaves on unparsable text
+            // or zero, so these conversions normally get a weight of at least 1.
             toWeight = Convert.ToInt32(TargetWeight.Text);
             fromWeight = Convert.ToInt32(CurrentWeight.Text);
 
@@ -124,9 +126,10 @@ namespace PeltaTec
             TextBox box = (TextBox)sender;
             try
             {
-                // Only the parse result matters here; text that cannot be converted falls back to
-                // "1".
-                Convert.ToInt32(box.Text);
+                // Text that cannot be converted, or zero, which a deletion can leave, falls back
+                // to "1".
+                if (Convert.ToInt32(box.Text) < 1)
+                    box.Text = "1";
             }
             catch (Exception)
             {

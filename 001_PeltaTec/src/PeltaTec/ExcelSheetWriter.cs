@@ -62,9 +62,7 @@ namespace PeltaTec
                     SetCell("A", 1, DateTime.Now.ToString("dd/MM/yyyy"));
                     SetCell("A", 2, DateTime.Now.ToString("HH:mm:ss"));
                 }
-                SetCell("A", 5, worksNumber);
-                // This write replaces the works number set just above, so cell A5 ends up holding
-                // the customer name.
+                SetCell("A", 4, worksNumber);
                 SetCell("A", 5, MainWindow.deviceData.mCustomerName.mCustomerName);
                 SetCell("A", 6, MainWindow.deviceData.mCustomerName2.mCustomerName);
                 SetCell("A", 7, verString);

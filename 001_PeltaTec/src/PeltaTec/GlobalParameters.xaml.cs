@@ -640,10 +640,10 @@ namespace PeltaTec
 				return;
 
 			int pumpNo = Convert.ToInt32((sender as TextBox).Tag.ToString());
-			string s = (sender as TextBox).Text;
 
 			if ((sender as TextBox).Text.Contains(" "))
 				(sender as TextBox).Text = (sender as TextBox).Text.Replace(" ", "");
+			string s = (sender as TextBox).Text;
 
 			if (s != "")
 			{
@@ -653,9 +653,10 @@ namespace PeltaTec
 					value = 100.0f * value;
 				}
 
-				// Convert.ToUInt16 rounds and throws above 65535. The filter allows up to 99999
-				// before scaling, and with mLang 8 the value is multiplied by 100 first.
-				MainWindow.deviceData.mPumpCalibration.mPump[pumpNo - 1].mPumpCalVol = Convert.ToUInt16(value);
+				// Convert.ToUInt16 rounds. The filter allows up to 99999 before scaling, and with
+				// mLang 8 the value is multiplied by 100 first, so values above 65535 are stored
+				// as 65535.
+				MainWindow.deviceData.mPumpCalibration.mPump[pumpNo - 1].mPumpCalVol = Convert.ToUInt16(Math.Min(value, 65535f));
 				// Any edit stamps today's date as the calibration date, with the year stored as an
 				// offset from 2000.
 				MainWindow.deviceData.mPumpCalibration.mPump[pumpNo - 1].mLastCalYear = (byte)(DateTime.Now.Year - 2000);

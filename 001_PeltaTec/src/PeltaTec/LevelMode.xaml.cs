@@ -37,9 +37,9 @@ namespace PeltaTec
         }
 
         /// <summary>
-        /// Level 1 of each pump is enabled exactly when its run value is non-zero. noPumpsEnabled
-        /// is not reset per pump, so its final value tells ProgramUsed whether any of the ten pumps
-        /// has a level enabled.
+        /// Level 1 of each pump is enabled exactly when its run value is non-zero. noLevelsEnabled
+        /// is reset per pump; noPumpsEnabled is not, so its final value tells ProgramUsed whether
+        /// any of the ten pumps has a level enabled.
         /// </summary>
         public void CheckActive()
         {
@@ -47,6 +47,7 @@ namespace PeltaTec
             // Ten pumps, matching the ten pump panels P1 to P10 in the XAML.
             for(int x = 0; x < 10; x++)
             {
+                bool noLevelsEnabled = true;
                 if(MainWindow.deviceData.mProgramData[activeProgram, x].mPump[0].mRunMinutes == 0 && MainWindow.deviceData.mProgramData[activeProgram, x].mPump[0].mRunSeconds == 0)
                 {
                     MainWindow.deviceData.mProgramData[activeProgram, x].mPump[0].mEnabled = 0;
@@ -58,8 +59,8 @@ namespace PeltaTec
                 }
                 for (int i = 0; i < noOfLevels; i++)
                     if (MainWindow.deviceData.mProgramData[activeProgram, x].mPump[i].mEnabled != 0)
-                        noPumpsEnabled = false;
-                if (noPumpsEnabled)
+                        noLevelsEnabled = noPumpsEnabled = false;
+                if (noLevelsEnabled)
                     MainWindow.deviceData.mProgEnable._programInputStatus.ResetIsActiveBool(activeProgram, x);
             }
             // This page always reports trigger 0 as unused.

@@ -407,7 +407,10 @@ namespace PeltaTec
         {
             try
             {
-                deviceData.RestoreSystemData(Convert.FromBase64String(File.ReadAllText(fileName)));
+                if (!deviceData.RestoreSystemData(Convert.FromBase64String(File.ReadAllText(fileName))))
+                {
+                    MessageBox.Show(this, fileName, dict["ReadFailure"].ToString());
+                }
             }
             catch (Exception ex)
             {

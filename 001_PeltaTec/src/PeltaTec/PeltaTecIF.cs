@@ -467,6 +467,7 @@ namespace PeltaTec
                 {
                     ProgramData.mSaveRestore = false;
                     PumpCal.mSaveRestore = false;
+                    return false;
                 }
             }
             ProgramData.mSaveRestore = false;
@@ -853,7 +854,7 @@ namespace PeltaTec
                 {
                     StatusStringChange(MainWindow.dict["ReadingReportDataProgram"].ToString() + " " + (i + 1).ToString());
                 }
-                for (byte p = 0; p < 4; p++)
+                for (byte p = 0; p < MAX_PUMPS; p++)
                 {
                     mPumpCycles[i, p] = new PumpCycles();
                 }
@@ -1801,10 +1802,10 @@ namespace PeltaTec
                     connected &= await mCustomerName2.ReadAsync(false);
                 }
             }
+            await ReadCustomerNames();
+
             CommandFinished(this, connected);
             commandActive = false;
-
-            await ReadCustomerNames();
         }
         async void ScanAndConnect()
         {
@@ -1837,7 +1838,7 @@ namespace PeltaTec
                         {
                             device.UnitDescription = mUnitDesc.mDescription;
                         }
-                        await watcher.DisconnectFromDeviceAsync(activeUnit);
+                        await watcher.DisconnectFromDeviceAsync(device);
                         connected = false;
                     }
                 }

@@ -1285,7 +1285,7 @@ namespace PeltaTec
                     string AlphaTxt2 = MainWindow.dict["IDS_AUTOFS_ACCEPT_TIME"].ToString();
                     htmlResult += String.Format("{0} </td><td><b>{1}:</b></td><td>{2:00}s",
                      AlphaTxt1, AlphaTxt2,
-                     MainWindow.deviceData.mAutoFS.mAutofs_time
+                     MainWindow.deviceData.mAutoFS.mAutofs_accept_time
                     );
                 }
                 else
@@ -1293,8 +1293,8 @@ namespace PeltaTec
                     string AlphaTxt2 = MainWindow.dict["IDS_AUTOFS_SETUPTIME"].ToString();
                     htmlResult += String.Format("{0} </td><td><b>{1}:</b></td><td>{2:00}m : {3:00}s",
                      AlphaTxt1, AlphaTxt2,
-                     MainWindow.deviceData.mAutoFS.mAutofs_accept_time / 60,
-                     MainWindow.deviceData.mAutoFS.mAutofs_accept_time % 60
+                     MainWindow.deviceData.mAutoFS.mAutofs_time / 60,
+                     MainWindow.deviceData.mAutoFS.mAutofs_time % 60
                     );
                 }
                 htmlResult += MainWindow.dict["IDS_HTML_GLOBALS_ROWEND"].ToString();
@@ -1522,7 +1522,7 @@ namespace PeltaTec
                         }
                         else if (totalML > 50000)
                         {
-                            htmlResult += String.Format("{0}.{1} litres", (totalML / 1000), (totalML % 1000));
+                            htmlResult += String.Format("{0}.{1:000} litres", (totalML / 1000), (totalML % 1000));
                         }
                         else if (totalML > 1000)
                         {
@@ -1594,8 +1594,8 @@ namespace PeltaTec
 
                 htmlResult += MainWindow.dict["IDS_HTML_FLOW_WARNING_TIME"].ToString();
 
-                // wValue starts true, so the "no flow rate" text below is never added.
-                bool wValue = true;
+                // Stays false when no pump has an estimate; the "no flow rate" text is then added.
+                bool wValue = false;
                 for (int pump = 0; pump < noOfPumpsLocal; pump++)
                 {
                     if (PrintWarningHours[pump] != 0)

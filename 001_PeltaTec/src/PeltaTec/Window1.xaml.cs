@@ -24,9 +24,10 @@ namespace PeltaTec
             greenBrush = ProgressBar.Foreground;
 
             // The handlers are static events on PeltaTecIF, so every Window1 created adds its own
-            // handler to them.
+            // handler to them and removes it when it closes.
             PeltaTecIF.CommandFinished += taskDone;
             PeltaTecIF.StatusStringChange += updateStatusText;
+            Closed += (sender, e) => { PeltaTecIF.CommandFinished -= taskDone; PeltaTecIF.StatusStringChange -= updateStatusText; };
         }
 
         /// <summary>
@@ -40,6 +41,10 @@ namespace PeltaTec
                 if (result == false)
                 {
                     ProgressBar.Foreground = new SolidColorBrush(Colors.Red);
+                }
+                else
+                {
+                    ProgressBar.Foreground = greenBrush;
                 }
                 // progressUpdate always posts the update through the dispatcher, so the bar is set
                 // to full after this handler returns, even on the UI thread.
