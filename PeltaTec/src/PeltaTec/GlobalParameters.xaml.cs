@@ -12,7 +12,7 @@ using PeltaTec.Common;
 namespace PeltaTec
 {
 	/// <summary>
-	/// Interaction logic for globalview.xaml
+	/// Interaction logic for GlobalParameters.xaml
 	/// </summary>
 	public partial class GlobalParameters : Page
 	{
