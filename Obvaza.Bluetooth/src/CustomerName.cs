@@ -18,7 +18,7 @@ namespace Obvaza.Bluetooth
     {
         public uint mSerialNum;
 
-        public byte mPktID = 11;
+        public byte mPktID = (byte)PacketType.PKT_CUSTNAME;
         byte mSection;
         public string mCustomerName;     // max 25 characters
         byte[] mName = new byte[MAX_CUSTOMER_NAME];
@@ -79,7 +79,7 @@ namespace Obvaza.Bluetooth
 
         public CustomerName()
         {
-            this.mPktID = 11;
+            this.mPktID = (byte)PacketType.PKT_CUSTNAME;
             this.mMaxStringLen = MAX_CUSTOMER_NAME;
             this.mName[0] = 0;
             this.mSection = 0;
@@ -90,7 +90,7 @@ namespace Obvaza.Bluetooth
         /// </summary>
         public CustomerName(string name)
         {
-            this.mPktID = 11;
+            this.mPktID = (byte)PacketType.PKT_CUSTNAME;
             this.mMaxStringLen = MAX_CUSTOMER_NAME;
             this.mCustomerName = name;
         }

@@ -18,7 +18,7 @@ namespace Obvaza.Bluetooth
         /// <summary>
         /// Packet ID 21. It is replaced by the received ID in FromByteArray.
         /// </summary>
-        public byte mPktID = 21;
+        public byte mPktID = (byte)PacketType.PKT_CYCLE_TIME;
         public byte mCurrentProgram;
         public byte mStatusFlags1;
         public byte mStatusFlags2;

@@ -17,7 +17,7 @@ namespace Obvaza.Bluetooth
         /// <summary>
         /// Packet ID 5. FromByteArray overwrites it with whatever ID the reply carries.
         /// </summary>
-        public byte mPktID = 5;
+        public byte mPktID = (byte)PacketType.PKT_CYCLES;
         public ushort[] mPumpCycles = new ushort[PKT_MAXPUMPS];
         /// <summary>
         /// Static fields are set at type initialization, before instance initializers run, so the

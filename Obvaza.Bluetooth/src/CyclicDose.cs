@@ -14,7 +14,7 @@ namespace Obvaza.Bluetooth
     {
         public uint mSerialNum;
 
-        public byte mPktID = 17;
+        public byte mPktID = (byte)PacketType.PKT_CYC_DOSE;
         public ushort[] mPumpDose = new ushort[PKT_MAXPUMPS];
         /// <summary>
         /// Static, so it is initialized before the instance array above is allocated with length

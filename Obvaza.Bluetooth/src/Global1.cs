@@ -19,7 +19,7 @@ namespace Obvaza.Bluetooth
         /// <summary>
         /// ID 6, restored by WriteAsync before sending because a read replaces it.
         /// </summary>
-        public byte mPktID = 6;
+        public byte mPktID = (byte)PacketType.PKT_GLOBAL1;
         public byte mReserved1;
         public byte mReserved2;
         public byte mReserved3;
@@ -164,7 +164,7 @@ namespace Obvaza.Bluetooth
         public async Task<bool> WriteAsync()
         {
             // Resets the ID, since a preceding read may have overwritten it with the reply's ID.
-            mPktID = 6;
+            mPktID = (byte)PacketType.PKT_GLOBAL1;
             return await this.WriteAsync(this.ToByteArray());
         }
     }

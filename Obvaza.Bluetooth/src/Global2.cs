@@ -14,7 +14,7 @@ namespace Obvaza.Bluetooth
     {
         public uint mSerialNum;
 
-        public byte mPktID = 7;
+        public byte mPktID = (byte)PacketType.PKT_GLOBAL2;
         public byte[] mPumpSpeed = new byte[PKT_MAXPUMPS];
         public ushort[] mFvTime = new ushort[3];    // Sec
         public byte[] mFVpump = new byte[PKT_MAXPUMPS];
@@ -114,7 +114,7 @@ namespace Obvaza.Bluetooth
         public async Task<bool> WriteAsync()
         {
             // Restores ID 7, which a read may have replaced.
-            mPktID = 7;
+            mPktID = (byte)PacketType.PKT_GLOBAL2;
             return await this.WriteAsync(this.ToByteArray());
         }
     }

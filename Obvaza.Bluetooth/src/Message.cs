@@ -236,7 +236,7 @@ namespace Obvaza.Bluetooth
         /// </summary>
         public static int PacketSize = 32;
 
-        public byte mPktID = 1;
+        public byte mPktID = (byte)PacketType.PKT_POLL;
         public uint mSerialNum;
 
         public byte   mPollCmd;
@@ -261,7 +261,7 @@ namespace Obvaza.Bluetooth
             // e.g. 2024 becomes 24.
             System.DateTime now = System.DateTime.Now;
 
-            mPktID      = 1;
+            mPktID      = (byte)PacketType.PKT_POLL;
             mPollCmd    = (byte)cmd;
             mAccessCode = Message.PassKey;
 
@@ -279,7 +279,7 @@ namespace Obvaza.Bluetooth
         public Poll(PollCommand cmd, byte arg1, byte arg2 = 0,
                     byte arg3 = 0, byte arg4 = 0, byte repDate = 0)
         {
-            mPktID      = 1;
+            mPktID      = (byte)PacketType.PKT_POLL;
             mPollCmd    = (byte)cmd;
             mPollArg    = arg1;
             mPollArg2   = arg2;
@@ -722,7 +722,7 @@ namespace Obvaza.Bluetooth
         public DiagnosticCmd()
         {
             // Packet id 20 marks a diagnostic command.
-            mPktID = 20;
+            mPktID = (byte)PacketType.PKT_DIAG_CMD;
 
             for (int i = 0; i < 10; i++)
             {
@@ -774,7 +774,7 @@ namespace Obvaza.Bluetooth
         public async Task<bool> WriteAsync()
         {
             // Resets the id in case FromByteArray replaced it with a reply's id.
-            mPktID = 20;
+            mPktID = (byte)PacketType.PKT_DIAG_CMD;
             return await WriteAsync(this.ToByteArray());
         }
     }

@@ -91,7 +91,7 @@ namespace Obvaza.Bluetooth
         /// </summary>
         public ProgName()
         {
-            this.mPktID = 8;
+            this.mPktID = (byte)PacketType.PKT_PROGNAME;
             this.mMaxStringLen = MAX_PROGNAME;
             this.mName[0] = 0;
             this.mProgram = 0;

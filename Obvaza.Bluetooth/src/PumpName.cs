@@ -89,7 +89,7 @@ namespace Obvaza.Bluetooth
         /// </summary>
         public PumpName()
         {
-            this.mPktID = 9;
+            this.mPktID = (byte)PacketType.PKT_PUMPNAME;
             this.mMaxStringLen = MAX_PUMPNAME;
             this.mName[0] = 0;
             this.mPump = 0;
@@ -111,7 +111,7 @@ namespace Obvaza.Bluetooth
         public async Task<bool> WriteAsync(byte pump, string name)
         {
             // Restores ID 9 in case a read replaced it.
-            this.mPktID = 9;
+            this.mPktID = (byte)PacketType.PKT_PUMPNAME;
             this.mPump = pump;
             this.mPumpName = name;
 

@@ -14,7 +14,7 @@ namespace Obvaza.Bluetooth
     {
         public uint mSerialNum;
 
-        public byte mPktID = 15;
+        public byte mPktID = (byte)PacketType.PKT_PUMPOPS;
         public byte mPumpNumber;
         public byte mCommand;
         public byte mRunTime;
@@ -57,7 +57,7 @@ namespace Obvaza.Bluetooth
         /// </summary>
         public async Task<bool> WriteAsync(byte pump, byte command, byte runTime, byte runSpeed)
         {
-            mPktID = 15;
+            mPktID = (byte)PacketType.PKT_PUMPOPS;
 
             this.mPumpNumber = pump;
             this.mCommand = command;

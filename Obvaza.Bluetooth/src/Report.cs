@@ -14,7 +14,7 @@ namespace Obvaza.Bluetooth
     {
         public uint mSerialNum;
 
-        public byte mPktID = 14;
+        public byte mPktID = (byte)PacketType.PKT_REPORT;
         /// <summary>
         /// The entries stay null until FromByteArray fills them. ToByteArray requires all four to
         /// be set.

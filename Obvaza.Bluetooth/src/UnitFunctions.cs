@@ -81,11 +81,11 @@ namespace Obvaza.Bluetooth
         /// </summary>
         public async Task<bool> EraseEepromAsync()
         {
-            this.mPktID = 62;
+            this.mPktID = (byte)PacketType.PKT_OBVAZA;
 
             if (await WriteAsync(this.ToByteArray()))
             {
-                this.mPktID = 63;
+                this.mPktID = (byte)PacketType.PKT_ERASEEEPROM;
                 this.mMagicNum = 0xABBA;
 
                 return await WriteAsync(this.ToByteArray());

@@ -88,7 +88,7 @@ namespace Obvaza.Bluetooth
         /// </summary>
         public UnitName()
         {
-            this.mPktID = 10;
+            this.mPktID = (byte)PacketType.PKT_UNITNAME;
             this.mMaxStringLen = MAX_UNITNAME;
             this.mName[0] = 0;
             this.mUnused = 0;

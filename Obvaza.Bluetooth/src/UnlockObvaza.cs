@@ -39,7 +39,7 @@ namespace Obvaza.Bluetooth
 
         public UnlockObvaza()
         {
-            this.mPktID = 62;
+            this.mPktID = (byte)PacketType.PKT_OBVAZA;
         }
 
         public async Task<bool> WriteAsync()
