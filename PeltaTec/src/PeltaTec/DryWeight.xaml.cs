@@ -98,9 +98,9 @@ namespace PeltaTec
             // any selection.
             string str = box.Text.Substring(0, box.SelectionStart) + e.Text + box.Text.Substring(box.SelectionStart + box.SelectionLength);
 
-            // The upper weight limit depends on the device language: 900 for EN_UK, 400 for the
+            // The upper weight limit depends on the device language: 900 for US units, 400 for the
             // others.
-            if (MainWindow.deviceData.mGlobal1.mLang != (byte)LANGUAGE.EN_UK)
+            if (MainWindow.deviceData.mGlobal1.mLang != (byte)MainWindow.Language.eNG_US)
             {
                 e.Handled = !IsValid(str, 1, 400);
             }

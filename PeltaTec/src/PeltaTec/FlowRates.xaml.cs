@@ -43,10 +43,10 @@ namespace PeltaTec
                     sp[i].Visibility = Visibility.Visible;
                     pumpColons[i].Visibility = Visibility.Visible;
 
-                    // For EN_UK the value is kept in hundredths, so a stored 1250 is shown as
+                    // For US units the value is kept in hundredths, so a stored 1250 is shown as
                     // 12.5.
                     float temp = MainWindow.deviceData.mPumpCalibration.mPump[i].mPumpCalVol;
-                    if (MainWindow.deviceData.mGlobal1.mLang == (byte)LANGUAGE.EN_UK)
+                    if (MainWindow.deviceData.mGlobal1.mLang == (byte)MainWindow.Language.eNG_US)
                         temp /= 100.0f;
                     data[2 * i].Text = temp.ToString();
 
@@ -79,7 +79,7 @@ namespace PeltaTec
                     pumpColons[i].Visibility = Visibility.Visible;
 
                     float temp = PeltaTecIF.currentCalibration.mPump[i].mPumpCalVol;
-                    if (MainWindow.deviceData.mGlobal1.mLang == (byte)LANGUAGE.EN_UK)
+                    if (MainWindow.deviceData.mGlobal1.mLang == (byte)MainWindow.Language.eNG_US)
                         temp /= 100.0f;
                     data[2 * i].Text = temp.ToString();
 

@@ -271,7 +271,7 @@ namespace PeltaTec
 					// When mLang is 8, the calibration value is kept as hundredths and shown with
 					// two decimal places. A stored 1250 shows as 12.5. For other mLang values it
 					// is shown as a whole number.
-					if (MainWindow.deviceData.mGlobal1.mLang == 8)
+					if (MainWindow.deviceData.mGlobal1.mLang == (byte)MainWindow.Language.eNG_US)
 					{
 						calVal = calVal / 100.0f;
 						mPumpCalibration[i].Text = calVal.ToString();
@@ -648,7 +648,7 @@ namespace PeltaTec
 			if (s != "")
 			{
 				float value = Convert.ToSingle(s);
-				if (MainWindow.deviceData.mGlobal1.mLang == 8)
+				if (MainWindow.deviceData.mGlobal1.mLang == (byte)MainWindow.Language.eNG_US)
 				{
 					value = 100.0f * value;
 				}
@@ -873,7 +873,7 @@ namespace PeltaTec
 			for (int i = 0; i < numberOfPumps; i++)
 			{
 				float calVal = MainWindow.deviceData.mPumpCalibration.mPump[i].mPumpCalVol;
-				if (MainWindow.deviceData.mGlobal1.mLang == 8)
+				if (MainWindow.deviceData.mGlobal1.mLang == (byte)MainWindow.Language.eNG_US)
 				{
 					calVal = calVal / 100.0f;
 				}
@@ -976,7 +976,7 @@ namespace PeltaTec
 			  + tb.Text.Substring(tb.SelectionStart + tb.SelectionLength);
 			// With mLang other than 8 only whole numbers are accepted. With mLang 8 decimals from
 			// 0 to 99999 are allowed.
-			if (MainWindow.deviceData.mGlobal1.mLang != 8)
+			if (MainWindow.deviceData.mGlobal1.mLang != (byte)MainWindow.Language.eNG_US)
 			{
 				e.Handled = !IsValid(newText, 0, 99999);
 				return;
@@ -989,7 +989,7 @@ namespace PeltaTec
 					validNumber = true;
 				}
 
-				if ((MainWindow.deviceData.mGlobal1.mLang != 8) && newText.Contains("."))
+				if ((MainWindow.deviceData.mGlobal1.mLang != (byte)MainWindow.Language.eNG_US) && newText.Contains("."))
 				{
 					validNumber = false;
 				}
@@ -1095,7 +1095,7 @@ namespace PeltaTec
 				MainWindow.deviceData.ExecuteCommsCommand(PeltaTecIF.function.PUMP_OP, PeltaTecIF.subFunction.NONE);
 			}
 
-			if(MainWindow.deviceData.mGlobal1.mLang == 8)
+			if(MainWindow.deviceData.mGlobal1.mLang == (byte)MainWindow.Language.eNG_US)
 			{
 				mPumpCalibration[pumpIndex].Text = result.ToString("0.00");
 			}

@@ -408,10 +408,10 @@ namespace PeltaTec
                 var textBox = sender as TextBox;
                 var newText = textBox.Text.Substring(0, textBox.SelectionStart) + e.Text + textBox.Text.Substring(textBox.SelectionStart + textBox.SelectionLength);
 
-                // Outside German, only whole numbers pass int.TryParse. The German path parses
+                // Outside US units, only whole numbers pass int.TryParse. The US path parses
                 // with Convert.ToSingle under the current culture, so a decimal fraction is
                 // accepted there, and 99999 itself is excluded.
-                if (MainWindow.deviceData.mGlobal1.mLang != (byte)LANGUAGE.DE)
+                if (MainWindow.deviceData.mGlobal1.mLang != (byte)MainWindow.Language.eNG_US)
                     e.Handled = !IsValid(newText, 0, 99999);
                 else
                 {

@@ -78,11 +78,11 @@ namespace PeltaTec
                 String text = box.Text.Substring(0, box.SelectionStart) + e.Text + box.Text.Substring(box.SelectionStart + box.SelectionLength);
                 // Language 8 shows doses with two decimal places, so the text is parsed as a
                 // float. Other languages accept whole numbers only.
-                if (MainWindow.deviceData.mGlobal1.mLang != 8)//not Japanese
+                if (MainWindow.deviceData.mGlobal1.mLang != (byte)MainWindow.Language.eNG_US)//not US units
                 {
                     e.Handled = !IsValid(text, 0, 99999);
                 }
-                else//Japanese
+                else//US units
                 {
                     try
                     {
@@ -200,7 +200,7 @@ namespace PeltaTec
                 float runtime = pc.mRunMinutes * 256 + pc.mRunSeconds;
 
                 // Under language 8 the stored value is in hundredths, so 300 is shown as 3.00.
-                if (MainWindow.deviceData.mGlobal1.mLang == 8)//need to show two decimal places for flow rate mode
+                if (MainWindow.deviceData.mGlobal1.mLang == (byte)MainWindow.Language.eNG_US)//need to show two decimal places for flow rate mode
                     runtime /= 100;
 
                 if (vol == 0)//no dose for this pump, show run minutes and run seconds.
@@ -216,7 +216,7 @@ namespace PeltaTec
                     // An unchecked dose pump always shows a dose of 0, whatever is stored.
                     if (ch[ii].IsChecked == false)
                         runtime = 0;
-                    if (MainWindow.deviceData.mGlobal1.mLang == 8)//need to show two decimal places for flow rate mode.
+                    if (MainWindow.deviceData.mGlobal1.mLang == (byte)MainWindow.Language.eNG_US)//need to show two decimal places for flow rate mode.
                     {
                         txt[4 * ii + 0].Text = runtime.ToString("0.00");
                     }
@@ -353,7 +353,7 @@ namespace PeltaTec
                     runTime = Convert.ToSingle(((TextBox)sender).Text);
                     // Under language 8 a dose is stored in hundredths. For example, 2.5 becomes
                     // 250.
-                    if ((MainWindow.deviceData.mGlobal1.mLang == 8) && (hasDose))//japanese AND dose mode
+                    if ((MainWindow.deviceData.mGlobal1.mLang == (byte)MainWindow.Language.eNG_US) && (hasDose))//US units AND dose mode
                         runTime *= 100;
 
                     // The cap keeps the value within the two bytes it is split into. For example,

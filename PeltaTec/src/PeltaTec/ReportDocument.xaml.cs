@@ -158,9 +158,9 @@ namespace PeltaTec
                     float val = MainWindow.deviceData.mPumpCalibration.mPump[pumpNo].mPumpCalVol;
                     calVol = val.ToString();
                     
-                    // mLang 8 is the same setting that IsLangAmerican tests. With it, calibration
-                    // values are held in hundredths, so 1250 is shown as "12.50".
-                    if(MainWindow.deviceData.mGlobal1.mLang==8)
+                    // With US units, calibration values are held in hundredths, so 1250 is shown as
+                    // "12.50".
+                    if (IsLangAmerican())
                     {
                         val /= 100.0F;
                         calVol = val.ToString("0.00");
@@ -378,7 +378,7 @@ namespace PeltaTec
                 
                 // The value is scaled by 100 for mLang 8, as in the usage reports. It is printed
                 // with the default float format, so 1250 shows as "12.5".
-                if (MainWindow.deviceData.mGlobal1.mLang==8)
+                if (IsLangAmerican())
                 {
                     val /= 100.0F;
                 }
@@ -542,7 +542,7 @@ namespace PeltaTec
                                     }
                                     else
                                     {
-                                        if (MainWindow.deviceData.mGlobal1.mLang == 8)
+                                        if (IsLangAmerican())
                                         {
                                             // The run minutes and seconds of a flow-calibrated
                                             // pump are one 16-bit dose, high byte first. With
@@ -612,7 +612,7 @@ namespace PeltaTec
                                     }
                                     else
                                     {
-                                        if (MainWindow.deviceData.mGlobal1.mLang == 8)
+                                        if (IsLangAmerican())
                                         {
                                             // This uses the same packed-dose decoding as the
                                             // relay-mode-0 table: minutes*256 + seconds, then
@@ -745,7 +745,7 @@ namespace PeltaTec
                     
                     // For mLang 8 the stored rate is in hundredths. For example, 375 is shown as
                     // "3.75".
-                    if (MainWindow.deviceData.mGlobal1.mLang == 8)
+                    if (IsLangAmerican())
                     {
                         calVol = (MainWindow.deviceData.mPumpCalibration.mPump[pumpNo].mPumpCalVol / 100.0F).ToString("0.00");
                     }
@@ -1074,7 +1074,7 @@ namespace PeltaTec
         public bool IsLangAmerican()
         {
             // mLang 8 selects US units and month-first dates everywhere IsLangAmerican is used.
-            return (MainWindow.deviceData.mGlobal1.mLang==8);   // Hardcode value
+            return MainWindow.deviceData.mGlobal1.mLang == (byte)MainWindow.Language.eNG_US;
         }
 
         /// <summary>

@@ -138,7 +138,7 @@ namespace PeltaTec
             {
                 float rundose;
                 rundose = (runTimeMin * 256) + runTimeSecs;
-                if (MainWindow.deviceData.mGlobal1.mLang != 8)
+                if (MainWindow.deviceData.mGlobal1.mLang != (byte)MainWindow.Language.eNG_US)
                 {
                     RunTime = ((int)rundose).ToString("0") + " ml";
                 }
@@ -162,7 +162,7 @@ namespace PeltaTec
             PulseCount = pulseCount.ToString();
             Delay = delayMin.ToString("00") + "m : " + delaySecs.ToString("00") + "s";
 
-            if (MainWindow.deviceData.mGlobal1.mLang != 8)
+            if (MainWindow.deviceData.mGlobal1.mLang != (byte)MainWindow.Language.eNG_US)
             {
                 RunTime = rundose.ToString() + "ml";
             }
@@ -200,7 +200,7 @@ namespace PeltaTec
             
             if( MainWindow.deviceData.mPumpCalibration.mPump[pump-1].mPumpCalVol != 0 )
             {
-                if (MainWindow.deviceData.mGlobal1.mLang != 8)
+                if (MainWindow.deviceData.mGlobal1.mLang != (byte)MainWindow.Language.eNG_US)
                 {
                     RunTime = runTimeMin.ToString("0.00") + " ml";
                 }
