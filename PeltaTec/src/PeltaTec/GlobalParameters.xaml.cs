@@ -169,22 +169,22 @@ namespace PeltaTec
 				// Sets the radio button and then calls its handler with a null sender. A null
 				// sender makes the handler apply the panel layout even though initialiseComplete
 				// is false at this point.
-				if (MainWindow.deviceData.mGlobal1.mRelayMode == 0)
+				if (MainWindow.deviceData.mGlobal1.mRelayMode == DravoRia.RelayMode.Standard)
 				{
 					StandardMode.IsChecked = true;
 					StandardModeChecked(null, null);
 				}
-				else if (MainWindow.deviceData.mGlobal1.mRelayMode == 1)
+				else if (MainWindow.deviceData.mGlobal1.mRelayMode == DravoRia.RelayMode.Relay)
 				{
 					RelayMode.IsChecked = true;
 					RelayModeChecked(null, null);
 				}
-				else if (MainWindow.deviceData.mGlobal1.mRelayMode == 2)
+				else if (MainWindow.deviceData.mGlobal1.mRelayMode == DravoRia.RelayMode.Level)
 				{
 					LevelMode.IsChecked = true;
 					LevelModeChecked(null, null);
 				}
-				else if (MainWindow.deviceData.mGlobal1.mRelayMode == 3)
+				else if (MainWindow.deviceData.mGlobal1.mRelayMode == DravoRia.RelayMode.StandardHotCold)
 				{
 					StandardModeHotCold.IsChecked = true;
 					StandardModeHotColdChecked(null, null);
@@ -482,9 +482,9 @@ namespace PeltaTec
 			// The device data is reset only when the mode actually changes, so re-selecting the
 			// current mode or refreshing from the device keeps the loaded data.
 			// A reset is shown at once.
-			if (MainWindow.deviceData.mGlobal1.mRelayMode != 0)
+			if (MainWindow.deviceData.mGlobal1.mRelayMode != DravoRia.RelayMode.Standard)
 			{
-				MainWindow.deviceData.mGlobal1.mRelayMode = 0;
+				MainWindow.deviceData.mGlobal1.mRelayMode = DravoRia.RelayMode.Standard;
 				MainWindow.deviceData.ResetData(false);
 				DisplayDataReadFromDevice();
 			}
@@ -505,9 +505,9 @@ namespace PeltaTec
 
 		private void StandardModeHotColdChecked(object sender, RoutedEventArgs e)
 		{
-			if (MainWindow.deviceData.mGlobal1.mRelayMode != 3)
+			if (MainWindow.deviceData.mGlobal1.mRelayMode != DravoRia.RelayMode.StandardHotCold)
 			{
-				MainWindow.deviceData.mGlobal1.mRelayMode = 3;
+				MainWindow.deviceData.mGlobal1.mRelayMode = DravoRia.RelayMode.StandardHotCold;
 				MainWindow.deviceData.ResetData(false);
 				DisplayDataReadFromDevice();
 			}
@@ -529,7 +529,7 @@ namespace PeltaTec
 		{
 			// Unlike the other modes this writes 1 without checking for a change and calls no
 			// ResetData.
-			MainWindow.deviceData.mGlobal1.mRelayMode = 1;
+			MainWindow.deviceData.mGlobal1.mRelayMode = DravoRia.RelayMode.Relay;
 			if (initialiseComplete || sender == null)
 			{
 				RedrawTree(true);
@@ -547,9 +547,9 @@ namespace PeltaTec
 
 		private void LevelModeChecked(object sender, RoutedEventArgs e)
 		{
-			if (MainWindow.deviceData.mGlobal1.mRelayMode != 2)
+			if (MainWindow.deviceData.mGlobal1.mRelayMode != DravoRia.RelayMode.Level)
 			{
-				MainWindow.deviceData.mGlobal1.mRelayMode = 2;
+				MainWindow.deviceData.mGlobal1.mRelayMode = DravoRia.RelayMode.Level;
 				// Level mode is the only mode that resets with true.
 				MainWindow.deviceData.ResetData(true);
 				DisplayDataReadFromDevice();

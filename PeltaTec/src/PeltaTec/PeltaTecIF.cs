@@ -212,7 +212,7 @@ namespace PeltaTec
 
             if(LevelMode)
             {
-                mGlobal1.mRelayMode = 2;
+                mGlobal1.mRelayMode = DravoRia.RelayMode.Level;
             }
 
             mGlobal2 = new Global2();
@@ -258,7 +258,7 @@ namespace PeltaTec
                 for (byte trig = 0; trig < MAX_TRIGGERS; trig++)
                 {
                     mProgramData[i, trig] = new ProgramData() { mTrigID = trig, mPulseCount = 1 };
-                    if(mGlobal1.mRelayMode == 2)
+                    if(mGlobal1.mRelayMode == DravoRia.RelayMode.Level)
                     {
                         for (byte pump = 0; pump < MAX_PUMPS; pump++)
                         {
@@ -289,12 +289,12 @@ namespace PeltaTec
             {
                 for (byte trig = 0; trig < MAX_TRIGGERS; trig++)
                 {
-                    mProgramData[i, trig].mPulseCount = (byte)((mGlobal1.mRelayMode == 2) ? 0 : 1);
+                    mProgramData[i, trig].mPulseCount = (byte)((mGlobal1.mRelayMode == DravoRia.RelayMode.Level) ? 0 : 1);
                     mProgramData[i, trig].mTrigID = trig;
                     for (byte pump = 0; pump < MAX_PUMPS; pump++)
                     {
                         mProgramData[i, trig].mPump[pump].mEnabled = 0;
-                        mProgramData[i, trig].mPump[pump].mRunSeconds = (byte)((mGlobal1.mRelayMode != 2) ? 45 : 0);
+                        mProgramData[i, trig].mPump[pump].mRunSeconds = (byte)((mGlobal1.mRelayMode != DravoRia.RelayMode.Level) ? 45 : 0);
                         mProgramData[i, trig].mPump[pump].mRunMinutes = 0;
                         mProgramData[i, trig].mPump[pump].mVolume = 0;
                         mProgramData[i, trig].mPump[pump].mDelaySeconds = 0;
@@ -1200,7 +1200,7 @@ namespace PeltaTec
                                         success = await mProgramData[prog, trig].ReadAsync((PacketType)((byte)(PacketType.PKT_PROG1A + prog * 2)), trig);
                                     }
                                     setLastError(success, "Reading Program " + (prog + 1).ToString() + " trigger " + (trig+1).ToString() + " Pumps 1 to 5");
-                                    if (noOfPumps > 5 && mGlobal1.mRelayMode != 2)
+                                    if (noOfPumps > 5 && mGlobal1.mRelayMode != DravoRia.RelayMode.Level)
                                     {
                                         if (success)
                                         {
@@ -1372,7 +1372,7 @@ namespace PeltaTec
                             setLastError(success, "Reading Pump Cal 6-10");
                         }
                     }
-                    if((mGlobal1.mRelayMode==2)&& success && hasLevelModeSupport)
+                    if((mGlobal1.mRelayMode==DravoRia.RelayMode.Level)&& success && hasLevelModeSupport)
                     {
                         success = await mLoadPumps.ReadAsync();
                         setLastError(success, "Reading Load Pumps");
@@ -1397,7 +1397,7 @@ namespace PeltaTec
                                         success = await mProgramData[prog, trig].ReadAsync((PacketType)((byte)(PacketType.PKT_PROG1A + prog * 2)), trig);
                                         setLastError(success, "Reading Program " + (prog + 1).ToString() + " trigger " + (trig + 1).ToString() + " Pumps 1 to 5");
                                     }
-                                    if (noOfPumps > 5 && mGlobal1.mRelayMode != 2 && success)
+                                    if (noOfPumps > 5 && mGlobal1.mRelayMode != DravoRia.RelayMode.Level && success)
                                     {
                                         success = await mProgramData[prog, trig].ReadAsync((PacketType)((byte)(PacketType.PKT_PROG1B + prog * 2)), trig);
                                         setLastError(success, "Reading Program " + (prog + 1).ToString() + " trigger " + (trig + 1).ToString() + " Pumps 6 to 10");
@@ -1536,7 +1536,7 @@ namespace PeltaTec
                 if (rdwrFormulaData && success)
                 {
                     StatusStringChange(MainWindow.dict["WritingGlobalConfig"].ToString());
-                    if (mGlobal1.mRelayMode == 2)
+                    if (mGlobal1.mRelayMode == DravoRia.RelayMode.Level)
                     {
                         mGlobal1.mResetDelayOn = 0;
                         mGlobal1.mResetDelay = 1;
@@ -1570,7 +1570,7 @@ namespace PeltaTec
                     if (success)
                     {
                         StatusStringChange(MainWindow.dict["WritingProgramData"].ToString());
-                        if(mGlobal1.mRelayMode==2)
+                        if(mGlobal1.mRelayMode==DravoRia.RelayMode.Level)
                         {
                             for (byte prg=0;prg<MAX_PROGRAMS;prg++)
                             {

@@ -572,7 +572,7 @@ namespace PeltaTec
                         result += "</TBODY></TABLE>";
                     }
                 }
-                else if(MainWindow.deviceData.mGlobal1.mRelayMode == 2)
+                else if(MainWindow.deviceData.mGlobal1.mRelayMode == DravoRia.RelayMode.Level)
                 {
                     if (MainWindow.deviceData.mProgEnable._programInputStatus.GetIsProgramActiveBool(prgs))
                     {
