@@ -38,11 +38,11 @@ namespace PeltaTec
         /// </summary>
         public static void RecalculateSettings(int toWeight, int fromWeight)
         {
-            for (int program = 0; program < 20; ++program)
+            for (int program = 0; program < PeltaTecIF.MAX_PROGRAMS; ++program)
             {
-                for (int step = 0; step < 10; ++step)
+                for (int step = 0; step < PeltaTecIF.MAX_TRIGGERS; ++step)
                 {
-                    for (int pump = 0; pump < 10; ++pump)
+                    for (int pump = 0; pump < PeltaTecIF.MAX_PUMPS; ++pump)
                     {
                         // A zero calibration volume means the two bytes hold minutes and seconds;
                         // otherwise they form one 16-bit count with mRunMinutes as the high byte

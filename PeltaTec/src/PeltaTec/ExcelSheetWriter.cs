@@ -71,11 +71,11 @@ namespace PeltaTec
                 SetCell("A", 10, Message.LastAckMsg.mSerialNum);
                 SetCell("B", 1, "L" + MainWindow.deviceData.noOfPumps);
                 SetCell("B", 2, MainWindow.deviceData.noOfPumps);
-                for (int i = 0; i < 10; i++)
+                for (int i = 0; i < PeltaTecIF.MAX_PUMPS; i++)
                 {
                     SetCell("B", (uint)(3 + i), (int)MainWindow.deviceData.mGlobal2.mPumpSpeed[i]);
                 }
-                for (int i = 0; i < 10; i++)
+                for (int i = 0; i < PeltaTecIF.MAX_PUMPS; i++)
                 {
                     int col = 14 + (i * 4);
                     float temp = MainWindow.deviceData.mPumpCalibration.mPump[i].mPumpCalVol;
@@ -98,11 +98,11 @@ namespace PeltaTec
                 SetCell("B", 65, MainWindow.deviceData.mAutoFS.mAutofs_accept_time % 60);
                 SetCell("B", 66, (MainWindow.deviceData.mGlobal1.mFlushMode == 0) ? MainWindow.dict["DuringAndAfter"].ToString() : MainWindow.dict["AfterOnly"].ToString());
                 SetCell("B", 67, (MainWindow.deviceData.mGlobal1.mSafetyStopMode == 0) ? MainWindow.dict["FlowSwitch"].ToString() : MainWindow.dict["PressureSwitch"].ToString());
-                for (int i = 0; i < 20; i++)
+                for (int i = 0; i < PeltaTecIF.MAX_PROGRAMS; i++)
                 {
                     SetCell("B", (uint)(80 + i), MainWindow.deviceData.mProgName[i].mProgramName);
                 }
-                for (int i = 0; i < 10; i++)
+                for (int i = 0; i < PeltaTecIF.MAX_PUMPS; i++)
                 {
                     SetCell("B", (uint)(100 + i), (int)MainWindow.deviceData.mGlobal2.mFVpump[i]);
                 }
@@ -110,10 +110,10 @@ namespace PeltaTec
                 {
                     char col = 'D';
                     int row = 1;
-                    for (int i = 0; i < 10; ++i)
+                    for (int i = 0; i < PeltaTecIF.MAX_TRIGGERS; ++i)
                     {
                         ProgramData[,] temp = MainWindow.deviceData.mProgramData;
-                        for (int j = 0; j < 10; j++)
+                        for (int j = 0; j < PeltaTecIF.MAX_PUMPS; j++)
                         {
                             float temp2 = MainWindow.deviceData.mPumpCalibration.mPump[j].mPumpCalVol;
                             if (MainWindow.deviceData.mGlobal1.mLang == (byte)MainWindow.Language.eNG_US)
@@ -121,7 +121,7 @@ namespace PeltaTec
                                 // In US mode the calibration volume is held in hundredths.
                                 temp2 /= 100;
                             }
-                            for (int var = 0; var < 20; ++var)
+                            for (int var = 0; var < PeltaTecIF.MAX_PROGRAMS; ++var)
                             {
                                 // Column letters start at 'D' (68) and run across 20 programs to
                                 // 'W'; a single character only works while the column stays at or
@@ -149,7 +149,7 @@ namespace PeltaTec
                     char col;
                     int row = 1;
                     // Each pump takes ten rows of column C.
-                    for (int j = 0; j < 10; j++)
+                    for (int j = 0; j < PeltaTecIF.MAX_PUMPS; j++)
                     {
                         SetCell("C", (uint)row, (int)MainWindow.deviceData.mPumpCycles[0, j].mHours);
                         SetCell("C", (uint)(row + 1), (int)MainWindow.deviceData.mPumpCycles[0, j].mMins);
@@ -172,7 +172,7 @@ namespace PeltaTec
                         col = (char)(68 + i - 1);
                         tempCol += col.ToString();
                         row = 1;
-                        for (int j = 0; j < 10; j++)
+                        for (int j = 0; j < PeltaTecIF.MAX_PUMPS; j++)
                         {
                             SetCell(tempCol, (uint)row, (int)MainWindow.deviceData.mPumpCycles[i % 21, j].mHours);
                             SetCell(tempCol, (uint)(row + 1), (int)MainWindow.deviceData.mPumpCycles[i % 21, j].mMins);

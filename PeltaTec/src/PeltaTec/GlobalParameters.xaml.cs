@@ -64,7 +64,7 @@ namespace PeltaTec
 
 			// The load pump is stored once as a master value and once for each of the 20 programs.
 			// The loop keeps the 20 copies equal to the master, as LoadPumpChanged does later.
-			for (int x = 0; x < 20; x++)
+			for (int x = 0; x < PeltaTecIF.MAX_PROGRAMS; x++)
 			{
 				MainWindow.deviceData.mLoadPumps.mProgramLoadPump[x] = (byte) UnitType.SelectedIndex;
 			}
@@ -151,7 +151,7 @@ namespace PeltaTec
 				var program = MainWindow.dict["Program"].ToString() + " ";
 				ResetTo.Items.Add(program + 0.ToString("D2"));
 
-				for (int x = 0; x < 20; x++)
+				for (int x = 0; x < PeltaTecIF.MAX_PROGRAMS; x++)
 				{
 					// Program 01 (x == 0) is always listed, even when it is inactive.
 					if (x == 0 || MainWindow.deviceData.mProgEnable._programInputStatus.GetIsProgramActiveBool(x) == true)
@@ -1262,7 +1262,7 @@ namespace PeltaTec
 			{
 				MainWindow.deviceData.mLoadPumps.mMasterLoadPump = (byte) (sender as ComboBox).SelectedIndex;
 
-				for (int x = 0; x < 20; x++)
+				for (int x = 0; x < PeltaTecIF.MAX_PROGRAMS; x++)
 				{
 					MainWindow.deviceData.mLoadPumps.mProgramLoadPump[x] = MainWindow.deviceData.mLoadPumps.mMasterLoadPump;
 				}

@@ -208,7 +208,7 @@ namespace PeltaTec
             mGlobal1.mAccessCode1 = 1111;
             mGlobal1.mAccessCode2 = 2222;
             mGlobal1.mAccessCode3 = 3333;
-            mGlobal1.mResetDelay = MAX_PROGRAMS;
+            mGlobal1.mResetDelay = 20;
 
             if(LevelMode)
             {
@@ -232,7 +232,7 @@ namespace PeltaTec
             mWashStats = new WashStats();
             mComment = new Comment();
             mProgEnable = new ProgEnable();
-            mAutoFS = new AutoFS(); mAutoFS.mAutofs_accept_time = 1; mAutoFS.mAutofs_time = MAX_PROGRAMS;
+            mAutoFS = new AutoFS(); mAutoFS.mAutofs_accept_time = 1; mAutoFS.mAutofs_time = 20;
             mResetToFS = new ResetToFS(); mResetToFS.mFormulaSelectType = 0; mResetToFS.mProgramToResetTo = 1;
             mUnitTime = new UnitTime();
             mOPSLog = new OPSLog();

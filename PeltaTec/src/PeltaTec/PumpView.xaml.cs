@@ -270,7 +270,7 @@ namespace PeltaTec
 
                 // All 10 pump slots are checked, not just numberOfPumps. mPump must therefore hold
                 // at least 10 entries.
-                for (int ii = 0; ii < 10; ii++)
+                for (int ii = 0; ii < PeltaTecIF.MAX_PUMPS; ii++)
                 {
                     if (MainWindow.deviceData.mProgramData[activeProgram, activeTrigger].mPump[ii].mEnabled != 0)
                     {

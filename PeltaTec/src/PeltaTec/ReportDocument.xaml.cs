@@ -222,10 +222,9 @@ namespace PeltaTec
             }
 
             // Program.
-            for (int progNo = 0; progNo < 20; progNo++)
+            for (int progNo = 0; progNo < PeltaTecIF.MAX_PROGRAMS; progNo++)
             {
-                // Only programs flagged active in the enable status get a section. The 20 is the
-                // fixed number of program slots.
+                // Only programs flagged active in the enable status get a section.
                 if (MainWindow.deviceData.mProgEnable._programInputStatus.GetIsProgramActiveBool(progNo))
                 {
                     result += "<HR SIZE=1>";
@@ -496,7 +495,7 @@ namespace PeltaTec
             result += "</TR></TBODY></TABLE>";
 
             /* Program settings. */
-            for (int prgs = 0; prgs < 20; prgs++) 
+            for (int prgs = 0; prgs < PeltaTecIF.MAX_PROGRAMS; prgs++) 
             {
                 // The program table layout depends on the relay mode. The standard modes (0 and 3)
                 // list up to 10 input lines with pulse counts. Mode 2 lists levels. Relay mode
@@ -520,13 +519,13 @@ namespace PeltaTec
 
                         // Each program has 10 lines of 10 pump slots. A line is shown only for
                         // enabled slots, with one row per enabled pump.
-                        for (int line = 0; line < 10; line++)
+                        for (int line = 0; line < PeltaTecIF.MAX_TRIGGERS; line++)
                         {
                             Bluetooth.ProgramData mProgramData;
                             mProgramData = MainWindow.deviceData.mProgramData[prgs, line];
 
                             bool lineHas = false;
-                            for (int pump = 0; pump < 10; pump++)
+                            for (int pump = 0; pump < PeltaTecIF.MAX_PUMPS; pump++)
                             {
                                 if (mProgramData.mPump[pump].mEnabled != 0)
                                 {
@@ -723,20 +722,20 @@ namespace PeltaTec
                 // In this report row 20 of the cycle arrays holds the all-programs totals, and
                 // rows 0..19 hold the individual programs. UsageReport instead reads row 0 as the
                 // total and progNo + 1 as the program.
-                uint volume = MainWindow.deviceData.mPumpCycles[20, pumpNo].mDosage;
-                uint cycles = MainWindow.deviceData.mPumpCycles[20, pumpNo].mCycles;
+                uint volume = MainWindow.deviceData.mPumpCycles[PeltaTecIF.MAX_PROGRAMS, pumpNo].mDosage;
+                uint cycles = MainWindow.deviceData.mPumpCycles[PeltaTecIF.MAX_PROGRAMS, pumpNo].mCycles;
 
                 // The totals for shifts 2 and 3 are added only when that many shifts are
                 // configured. With 0 or 1 shifts the first array alone is the total.
                 if (MainWindow.deviceData.shifts.noOfShifts >= 2)
                 {
-                    volume += MainWindow.deviceData.mPumpCyclesShift2[20, pumpNo].mDosage;
-                    cycles += MainWindow.deviceData.mPumpCyclesShift2[20, pumpNo].mCycles;
+                    volume += MainWindow.deviceData.mPumpCyclesShift2[PeltaTecIF.MAX_PROGRAMS, pumpNo].mDosage;
+                    cycles += MainWindow.deviceData.mPumpCyclesShift2[PeltaTecIF.MAX_PROGRAMS, pumpNo].mCycles;
                 }
                 if (MainWindow.deviceData.shifts.noOfShifts >= 3)
                 {
-                    volume += MainWindow.deviceData.mPumpCyclesShift3[20, pumpNo].mDosage;
-                    cycles += MainWindow.deviceData.mPumpCyclesShift3[20, pumpNo].mCycles;
+                    volume += MainWindow.deviceData.mPumpCyclesShift3[PeltaTecIF.MAX_PROGRAMS, pumpNo].mDosage;
+                    cycles += MainWindow.deviceData.mPumpCyclesShift3[PeltaTecIF.MAX_PROGRAMS, pumpNo].mCycles;
                 }
 
                 if (MainWindow.deviceData.mPumpCalibration.mPump[pumpNo].mPumpCalVol != 0)
@@ -792,12 +791,12 @@ namespace PeltaTec
                 for (int pump = 0; pump < MainWindow.deviceData.noOfPumps; pump++)
                     result += CalcEstimatedTime(pump + 1, MainWindow.deviceData.noOfPumps,
                         MainWindow.deviceData.mPumpCalibration.mPump[pump].mPumpCalVol,
-                        MainWindow.deviceData.mPumpCycles[20, pump].mDosage);
+                        MainWindow.deviceData.mPumpCycles[PeltaTecIF.MAX_PROGRAMS, pump].mDosage);
                 result += "</I></B></P>";
             }
 
             // Program.
-            for (int progNo = 0; progNo < 20; progNo++)
+            for (int progNo = 0; progNo < PeltaTecIF.MAX_PROGRAMS; progNo++)
             {
                 if (MainWindow.deviceData.mProgEnable._programInputStatus.GetIsProgramActiveBool(progNo))
                 {
@@ -1096,7 +1095,7 @@ namespace PeltaTec
             int REPORT_TYPE_STATUS = 3;
             int REPORT_TYPE_AUTO = 1;
 
-            uint[] PrintWarningHours = new uint[10];
+            uint[] PrintWarningHours = new uint[PeltaTecIF.MAX_PUMPS];
             string DeltaKEY_LAST_PUMP = MainWindow.dict["IDS_LAST_PUMP"].ToString();
             string DeltaKEY_TXT_ON = MainWindow.dict["IDS_TXT_ON"].ToString();
             string DeltaKEY_TXT_ON_INPUT = MainWindow.dict["IDS_TXT_ON_INPUT"].ToString();
@@ -1324,10 +1323,10 @@ namespace PeltaTec
 
                 // In this report a program is listed when any line has an enabled pump, not by its
                 // enable flag.
-                for (byte progNo = 0; progNo < 20; progNo++)
+                for (byte progNo = 0; progNo < PeltaTecIF.MAX_PROGRAMS; progNo++)
                 {
                     bool has = false;
-                    for (byte line = 0; line < 10; line++)
+                    for (byte line = 0; line < PeltaTecIF.MAX_TRIGGERS; line++)
                     {
                         for (byte pump = 0; pump < MainWindow.deviceData.noOfPumps; pump++)
                         {
@@ -1350,7 +1349,7 @@ namespace PeltaTec
 
                         htmlResult += MainWindow.dict["IDS_HTML_PROG_TBL_START"].ToString();
 
-                        for (byte line = 0; line < 10; line++)
+                        for (byte line = 0; line < PeltaTecIF.MAX_TRIGGERS; line++)
                         {
                             bool has2 = false;
 
@@ -1459,28 +1458,28 @@ namespace PeltaTec
                     // and third-shift arrays when shifts exist.
                     if (showAllCyclesList)
                     {
-                        hours = MainWindow.deviceData.mPumpCycles[20, pump].mHours;
-                        mins = MainWindow.deviceData.mPumpCycles[20, pump].mMins;
-                        secs = MainWindow.deviceData.mPumpCycles[20, pump].mSecs;
+                        hours = MainWindow.deviceData.mPumpCycles[PeltaTecIF.MAX_PROGRAMS, pump].mHours;
+                        mins = MainWindow.deviceData.mPumpCycles[PeltaTecIF.MAX_PROGRAMS, pump].mMins;
+                        secs = MainWindow.deviceData.mPumpCycles[PeltaTecIF.MAX_PROGRAMS, pump].mSecs;
 
                         if (MainWindow.deviceData.shifts.noOfShifts > 0)
                         {
-                            hours += MainWindow.deviceData.mPumpCyclesShift2[20, pump].mHours;
-                            mins += MainWindow.deviceData.mPumpCyclesShift2[20, pump].mMins;
-                            secs += MainWindow.deviceData.mPumpCyclesShift2[20, pump].mSecs;
+                            hours += MainWindow.deviceData.mPumpCyclesShift2[PeltaTecIF.MAX_PROGRAMS, pump].mHours;
+                            mins += MainWindow.deviceData.mPumpCyclesShift2[PeltaTecIF.MAX_PROGRAMS, pump].mMins;
+                            secs += MainWindow.deviceData.mPumpCyclesShift2[PeltaTecIF.MAX_PROGRAMS, pump].mSecs;
                         }
                         if (MainWindow.deviceData.shifts.noOfShifts > 1)
                         {
-                            hours += MainWindow.deviceData.mPumpCyclesShift3[20, pump].mHours;
-                            mins += MainWindow.deviceData.mPumpCyclesShift3[20, pump].mMins;
-                            secs += MainWindow.deviceData.mPumpCyclesShift3[20, pump].mSecs;
+                            hours += MainWindow.deviceData.mPumpCyclesShift3[PeltaTecIF.MAX_PROGRAMS, pump].mHours;
+                            mins += MainWindow.deviceData.mPumpCyclesShift3[PeltaTecIF.MAX_PROGRAMS, pump].mMins;
+                            secs += MainWindow.deviceData.mPumpCyclesShift3[PeltaTecIF.MAX_PROGRAMS, pump].mSecs;
                         }
                     }
                     else
                     {
-                        hours = MainWindow.deviceData.mPumpCycles[20, pump].mHours;
-                        mins = MainWindow.deviceData.mPumpCycles[20, pump].mMins;
-                        secs = MainWindow.deviceData.mPumpCycles[20, pump].mSecs;
+                        hours = MainWindow.deviceData.mPumpCycles[PeltaTecIF.MAX_PROGRAMS, pump].mHours;
+                        mins = MainWindow.deviceData.mPumpCycles[PeltaTecIF.MAX_PROGRAMS, pump].mMins;
+                        secs = MainWindow.deviceData.mPumpCycles[PeltaTecIF.MAX_PROGRAMS, pump].mSecs;
                     }
 
                     if (0 != MainWindow.deviceData.GetPumpFlowrate(pump))
@@ -1549,13 +1548,13 @@ namespace PeltaTec
                     // whatever the number of shifts.
                     if (showAllCyclesList)
                     {
-                        cycles += MainWindow.deviceData.mPumpCycles[20, pump].mCycles;
-                        cycles += MainWindow.deviceData.mPumpCyclesShift2[20, pump].mCycles;
-                        cycles += MainWindow.deviceData.mPumpCyclesShift3[20, pump].mCycles;
+                        cycles += MainWindow.deviceData.mPumpCycles[PeltaTecIF.MAX_PROGRAMS, pump].mCycles;
+                        cycles += MainWindow.deviceData.mPumpCyclesShift2[PeltaTecIF.MAX_PROGRAMS, pump].mCycles;
+                        cycles += MainWindow.deviceData.mPumpCyclesShift3[PeltaTecIF.MAX_PROGRAMS, pump].mCycles;
                     }
                     else
                     {
-                        cycles = MainWindow.deviceData.mPumpCycles[20, pump].mCycles;
+                        cycles = MainWindow.deviceData.mPumpCycles[PeltaTecIF.MAX_PROGRAMS, pump].mCycles;
                     }
 
                     htmlResult += String.Format("{0:00000}", cycles);
@@ -1645,7 +1644,7 @@ namespace PeltaTec
 
                 htmlResult += MainWindow.dict["IDS_HTML_FLOW_END"].ToString();
 
-                for (byte prog = 0; prog < 20; prog++)
+                for (byte prog = 0; prog < PeltaTecIF.MAX_PROGRAMS; prog++)
                 {
                     if (!showAllCyclesList)
                     {
@@ -1658,11 +1657,11 @@ namespace PeltaTec
                         // cycles in the row-20 totals of any shift. The check is the same for
                         // every program.
                         uint auxSum = 0;
-                        for (byte pump = 0; pump < 10; pump++)
+                        for (byte pump = 0; pump < PeltaTecIF.MAX_PUMPS; pump++)
                         {
-                            auxSum = auxSum + MainWindow.deviceData.mPumpCycles[20, pump].mCycles;
-                            auxSum = auxSum + MainWindow.deviceData.mPumpCyclesShift2[20, pump].mCycles;
-                            auxSum = auxSum + MainWindow.deviceData.mPumpCyclesShift3[20, pump].mCycles;
+                            auxSum = auxSum + MainWindow.deviceData.mPumpCycles[PeltaTecIF.MAX_PROGRAMS, pump].mCycles;
+                            auxSum = auxSum + MainWindow.deviceData.mPumpCyclesShift2[PeltaTecIF.MAX_PROGRAMS, pump].mCycles;
+                            auxSum = auxSum + MainWindow.deviceData.mPumpCyclesShift3[PeltaTecIF.MAX_PROGRAMS, pump].mCycles;
 
                         }
                         if (auxSum == 0)

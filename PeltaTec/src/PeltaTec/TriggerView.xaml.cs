@@ -93,7 +93,7 @@ namespace PeltaTec
             TriggerSummary.Items.Clear();
             ProgramNo.Text = prog.ToString();
             prog--;
-            for (int j = 0; j < 10; j++)
+            for (int j = 0; j < PeltaTecIF.MAX_TRIGGERS; j++)
             {
                 for (int i = 0; i < numberOfPumps; i++)
                 {
