@@ -1096,11 +1096,11 @@ namespace PeltaTec
             int REPORT_TYPE_AUTO = 1;
 
             uint[] PrintWarningHours = new uint[PeltaTecIF.MAX_PUMPS];
-            string DeltaKEY_LAST_PUMP = MainWindow.dict["IDS_LAST_PUMP"].ToString();
-            string DeltaKEY_TXT_ON = MainWindow.dict["IDS_TXT_ON"].ToString();
-            string DeltaKEY_TXT_ON_INPUT = MainWindow.dict["IDS_TXT_ON_INPUT"].ToString();
-            string DeltaKEY_TXT_SECOND = MainWindow.dict["IDS_TXT_SECOND"].ToString();
-            string DeltaKEY_TXT_SECONDS = MainWindow.dict["IDS_TXT_SECONDS"].ToString();
+            string lastPumpText = MainWindow.dict["IDS_LAST_PUMP"].ToString();
+            string onText = MainWindow.dict["IDS_TXT_ON"].ToString();
+            string onInputText = MainWindow.dict["IDS_TXT_ON_INPUT"].ToString();
+            string secondText = MainWindow.dict["IDS_TXT_SECOND"].ToString();
+            string secondsText = MainWindow.dict["IDS_TXT_SECONDS"].ToString();
 
             htmlResult += MainWindow.dict["IDS_HTML_HEAD"].ToString();
 
@@ -1166,14 +1166,14 @@ namespace PeltaTec
 
                     // The calibration is read through GetPumpCalibration by pump index. US units
                     // show it in hundredths, so 250 reads as "2.50".
-                    Bluetooth.PCal Tmp = MainWindow.deviceData.GetPumpCalibration(i);
+                    Bluetooth.PCal calibration = MainWindow.deviceData.GetPumpCalibration(i);
 
                     if (IsLangAmerican())
                         htmlResult += String.Format("{0:00} = {1:#######.00}ffl oz/min",
-                        (i + 1), (double)(Tmp.mPumpCalVol) / 100);
+                        (i + 1), (double)(calibration.mPumpCalVol) / 100);
                     else
                         htmlResult += String.Format("{0:00} = {1}ml/min",
-                        (i + 1), Tmp.mPumpCalVol);
+                        (i + 1), calibration.mPumpCalVol);
 
                     htmlResult += MainWindow.dict["IDS_HTML_PSPEED_END"].ToString();
                     if ((i % 2) == 1)
@@ -1191,7 +1191,7 @@ namespace PeltaTec
 
                 // The pump column letter is the fifth character of the pump-start fragment. It is
                 // prefixed to the two-digit pump number, as in "P01".
-                string AlphaPump = MainWindow.dict["IDS_HTML_PUMP_START"].ToString().Substring(4, 1);
+                string pumpLetter = MainWindow.dict["IDS_HTML_PUMP_START"].ToString().Substring(4, 1);
 
                 // The pump count is narrowed to a byte so it can bound byte loop counters.
                 var noOfPumpsLocal = (byte)MainWindow.deviceData.noOfPumps;
@@ -1199,7 +1199,7 @@ namespace PeltaTec
                 for (byte i = 0; i < noOfPumpsLocal; i++)
                 {
                     htmlResult += MainWindow.dict["IDS_HTML_TABLEHEAD_START"].ToString();
-                    htmlResult += String.Format("{0}{1:00}", AlphaPump, i + 1);
+                    htmlResult += String.Format("{0}{1:00}", pumpLetter, i + 1);
                     htmlResult += MainWindow.dict["IDS_HTML_TABLEHEAD_END"].ToString();
                 }
 
@@ -1214,8 +1214,8 @@ namespace PeltaTec
                     htmlResult += String.Format("<p align=\"Right\">");
                     if (i != 3)
                     {
-                        string AlphaTxt = MainWindow.dict["IDS_FV"].ToString();
-                        htmlResult += String.Format("{0}{1:00} ", AlphaTxt, i + 1);
+                        string valveText = MainWindow.dict["IDS_FV"].ToString();
+                        htmlResult += String.Format("{0}{1:00} ", valveText, i + 1);
                     }
                     else
                     {
@@ -1249,7 +1249,7 @@ namespace PeltaTec
                 htmlResult += MainWindow.dict["IDS_HTML_GLOBALS_SIG_S"].ToString();
                 htmlResult += String.Format("{0} {1} ", MainWindow.deviceData.mGlobal1.mSignalTime,
                     (MainWindow.deviceData.mGlobal1.mSignalTime == 1 ?
-                    DeltaKEY_TXT_SECOND : DeltaKEY_TXT_SECONDS));
+                    secondText : secondsText));
                 htmlResult += MainWindow.dict["IDS_HTML_GLOBALS_ROWEND"].ToString();
 
                 htmlResult += MainWindow.dict["IDS_HTML_GLOBALS_FLUSH_S"].ToString();
@@ -1260,38 +1260,38 @@ namespace PeltaTec
                 htmlResult += MainWindow.dict["IDS_HTML_GLOBALS_FLUSH_M"].ToString();
                 // The flush mode text comes from the resources: 0 maps to the "during and after"
                 // key, anything else to "after only".
-                string AlphaTxt1 =
+                string modeText =
                     MainWindow.dict[((MainWindow.deviceData.mGlobal1.mFlushMode == 0) ?
                     "IDS_MODE_FV_DAFTER" : "IDS_MODE_FV_AFTER")].ToString();
-                htmlResult += String.Format("{0}", AlphaTxt1);
+                htmlResult += String.Format("{0}", modeText);
                 htmlResult += MainWindow.dict["IDS_HTML_GLOBALS_ROWEND"].ToString();
 
                 htmlResult += MainWindow.dict["IDS_HTML_GLOBALS_SAFETY_STOP"].ToString();
-                AlphaTxt1 =
+                modeText =
                     MainWindow.dict[(MainWindow.deviceData.mGlobal1.mSafetyStopMode == 0 ?
                     "IDS_MODE_SAFETY_STOP_FLOW" : "IDS_MODE_SAFETY_STOP_PRESSURE")].ToString();
-                htmlResult += String.Format("{0}", AlphaTxt1);
+                htmlResult += String.Format("{0}", modeText);
                 htmlResult += MainWindow.dict["IDS_HTML_GLOBALS_ROWEND"].ToString();
 
                 htmlResult += MainWindow.dict["IDS_HTML_GLOBALS_AUTOFS_MODE"].ToString();
-                AlphaTxt1 =
+                modeText =
                     MainWindow.dict[(MainWindow.deviceData.mAutoFS.mAutofs_mode == 0 ?
                     "IDS_MODE_BINARY" : "IDS_MODE_TIMED")].ToString();
                 // A timed auto-formula mode prints the accept time as seconds only. Binary mode
                 // prints minutes and seconds.
                 if (MainWindow.deviceData.mAutoFS.mAutofs_mode != 0)
                 {
-                    string AlphaTxt2 = MainWindow.dict["IDS_AUTOFS_ACCEPT_TIME"].ToString();
+                    string timeLabel = MainWindow.dict["IDS_AUTOFS_ACCEPT_TIME"].ToString();
                     htmlResult += String.Format("{0} </td><td><b>{1}:</b></td><td>{2:00}s",
-                     AlphaTxt1, AlphaTxt2,
+                     modeText, timeLabel,
                      MainWindow.deviceData.mAutoFS.mAutofs_accept_time
                     );
                 }
                 else
                 {
-                    string AlphaTxt2 = MainWindow.dict["IDS_AUTOFS_SETUPTIME"].ToString();
+                    string timeLabel = MainWindow.dict["IDS_AUTOFS_SETUPTIME"].ToString();
                     htmlResult += String.Format("{0} </td><td><b>{1}:</b></td><td>{2:00}m : {3:00}s",
-                     AlphaTxt1, AlphaTxt2,
+                     modeText, timeLabel,
                      MainWindow.deviceData.mAutoFS.mAutofs_time / 60,
                      MainWindow.deviceData.mAutoFS.mAutofs_time % 60
                     );
@@ -1310,11 +1310,11 @@ namespace PeltaTec
                 {
                     // The reset-source input text depends on the unit size. More than 6 pumps
                     // selects the ten-input wording, otherwise the six-input wording.
-                    string AlphaTxt4 = MainWindow.dict[(6 < MainWindow.deviceData.noOfPumps ? "IDS_INPUT_TEN" :
+                    string inputText = MainWindow.dict[(6 < MainWindow.deviceData.noOfPumps ? "IDS_INPUT_TEN" :
                         "IDS_INPUT_SIX")].ToString();
                     htmlResult += String.Format("{0:00}m : {1:00}s</td><td><b>{2}:</b></td><td>{3}",
-                    MainWindow.deviceData.mGlobal1.mResetDelay / 60, MainWindow.deviceData.mGlobal1.mResetDelay % 60, DeltaKEY_TXT_ON,
-                    (MainWindow.deviceData.mGlobal1.mResetOn == 0 ? DeltaKEY_LAST_PUMP : AlphaTxt4));
+                    MainWindow.deviceData.mGlobal1.mResetDelay / 60, MainWindow.deviceData.mGlobal1.mResetDelay % 60, onText,
+                    (MainWindow.deviceData.mGlobal1.mResetOn == 0 ? lastPumpText : inputText));
                 }
 
                 htmlResult += MainWindow.dict["IDS_HTML_GLOBALS_ROWEND"].ToString();
@@ -1363,9 +1363,9 @@ namespace PeltaTec
                                     // A calibration of 0 means the dose is shown as run time.
                                     // Otherwise the dose, stored as mRunMinutes * 256 + mRunSeconds,
                                     // is printed, in hundredths for US units.
-                                    uint Tmp = MainWindow.deviceData.GetPumpCalibration(pump).mPumpCalVol;
+                                    uint calibration = MainWindow.deviceData.GetPumpCalibration(pump).mPumpCalVol;
                                     uint dose = (uint)(info.mRunMinutes * 256 + info.mRunSeconds);
-                                    if (Tmp == 0)
+                                    if (calibration == 0)
                                     {
                                         htmlResult += String.Format("<td>{0:00}</td><td>{1}</td><td>{2}</td><td>{3}m:{4:00}s</td><td>{5}m:{6:00}s</td></tr>",
                                             line + 1, MainWindow.deviceData.mProgramData[progNo, line].mPulseCount, pump + 1,
@@ -1594,7 +1594,7 @@ namespace PeltaTec
                 htmlResult += MainWindow.dict["IDS_HTML_FLOW_WARNING_TIME"].ToString();
 
                 // Stays false when no pump has an estimate; the "no flow rate" text is then added.
-                bool wValue = false;
+                bool hasEstimate = false;
                 for (int pump = 0; pump < noOfPumpsLocal; pump++)
                 {
                     if (PrintWarningHours[pump] != 0)
@@ -1618,28 +1618,28 @@ namespace PeltaTec
                             // shorter ones as minutes:seconds. For example, 3725 s gives "1:02".
                             if (seconds > 3600)
                             {
-                                string AlphaTxt3 = MainWindow.dict["IDS_HR_MIN"].ToString();
+                                string hrMinText = MainWindow.dict["IDS_HR_MIN"].ToString();
                                 htmlResult += String.Format("{0}{1} {2:00} = {3}:{4:00} {5}", (pump == 0) ? " " : ", ",
                                     str, 1 + pump,
                                     ((seconds / 60) / 60), ((seconds / 60) % 60),
-                                    AlphaTxt3);
+                                    hrMinText);
                             }
                             else
                             {
-                                string AlphaTxt3 = MainWindow.dict["IDS_MIN_SEC"].ToString();
+                                string minSecText = MainWindow.dict["IDS_MIN_SEC"].ToString();
                                 htmlResult += String.Format("{0}{1} {2:00} = {3}:{4:00} {5}", (pump == 0) ? " " : ", ",
                                     str, 1 + pump,
                                     ((seconds / 60) % 60), (seconds) % 60,
-                                    AlphaTxt3);
+                                    minSecText);
                             }
                         }
-                        wValue = true;
+                        hasEstimate = true;
                     }
                 }
 
                 htmlResult += ".";
 
-                if (!wValue)
+                if (!hasEstimate)
                     htmlResult += MainWindow.dict["IDS_NO_FLOWRATE"].ToString();
 
                 htmlResult += MainWindow.dict["IDS_HTML_FLOW_END"].ToString();
@@ -1670,11 +1670,11 @@ namespace PeltaTec
 
                     htmlResult += MainWindow.dict["IDS_HTML_TOTAL_TC_START"].ToString();
                     NameString = MainWindow.deviceData.mProgName[prog].mProgramName;
-                    string AlphaTxt1 = MainWindow.dict["IDS_TXT_PROGRAM"].ToString();
+                    string programText = MainWindow.dict["IDS_TXT_PROGRAM"].ToString();
                     if (NameString.Length == 0)
-                        htmlResult += String.Format("{0} {1}:", AlphaTxt1, prog + 1);
+                        htmlResult += String.Format("{0} {1}:", programText, prog + 1);
                     else
-                        htmlResult += String.Format("{0} {1} ({2}):", AlphaTxt1, prog + 1, NameString);
+                        htmlResult += String.Format("{0} {1} ({2}):", programText, prog + 1, NameString);
 
                     if (showAllCyclesList)
                     {
@@ -1820,13 +1820,13 @@ namespace PeltaTec
                 // minutes:seconds is used, so the seconds are dropped once an hour is reached.
                 if (info.mHours != 0)
                 {
-                    string AlphaTxt3 = MainWindow.dict["IDS_HR_MIN"].ToString();
-                    html_text += String.Format("{0:00}:{1:00} {2}", info.mHours, info.mMins, AlphaTxt3);
+                    string hrMinText = MainWindow.dict["IDS_HR_MIN"].ToString();
+                    html_text += String.Format("{0:00}:{1:00} {2}", info.mHours, info.mMins, hrMinText);
                 }
                 else
                 {
-                    string AlphaTxt = MainWindow.dict["IDS_MIN_SEC"].ToString();
-                    html_text += String.Format("{0:00}:{1:00} {2}", info.mMins, info.mSecs, AlphaTxt);
+                    string minSecText = MainWindow.dict["IDS_MIN_SEC"].ToString();
+                    html_text += String.Format("{0:00}:{1:00} {2}", info.mMins, info.mSecs, minSecText);
                 }
             }
             html_text += MainWindow.dict["IDS_HTML_PUMPCYCLES_CYCLES"].ToString();
@@ -1893,13 +1893,13 @@ namespace PeltaTec
 
             if (info.mHours != 0)
             {
-                string AlphaTxt3 = MainWindow.dict["IDS_HR_MIN"].ToString();
-                html_text += String.Format("{0:00}:{1:00} {2}", info.mHours, info.mMins, AlphaTxt3);
+                string hrMinText = MainWindow.dict["IDS_HR_MIN"].ToString();
+                html_text += String.Format("{0:00}:{1:00} {2}", info.mHours, info.mMins, hrMinText);
             }
             else
             {
-                string AlphaTxt = MainWindow.dict["IDS_MIN_SEC"].ToString();
-                html_text += String.Format("{0:00}:{1:00} {2}", info.mMins, info.mSecs, AlphaTxt);
+                string minSecText = MainWindow.dict["IDS_MIN_SEC"].ToString();
+                html_text += String.Format("{0:00}:{1:00} {2}", info.mMins, info.mSecs, minSecText);
             }
             return html_text;
         }
@@ -1965,14 +1965,14 @@ namespace PeltaTec
 
             if (mInfo.mHours != 0)
             {
-                string AlphaTxt3 = MainWindow.dict["HrMin"].ToString();
+                string hrMinText = MainWindow.dict["HrMin"].ToString();
                 
-                html_text = string.Format("{0:00}:{1:00} {2}", mInfo.mHours, mInfo.mMins, AlphaTxt3);
+                html_text = string.Format("{0:00}:{1:00} {2}", mInfo.mHours, mInfo.mMins, hrMinText);
             }
             else
             {
-                string AlphaTxt = MainWindow.dict["MinSec"].ToString();
-                html_text = string.Format("{0:00}:{1:00} {2}", mInfo.mMins, mInfo.mSecs, AlphaTxt);
+                string minSecText = MainWindow.dict["MinSec"].ToString();
+                html_text = string.Format("{0:00}:{1:00} {2}", mInfo.mMins, mInfo.mSecs, minSecText);
             }
             return html_text;
         }
