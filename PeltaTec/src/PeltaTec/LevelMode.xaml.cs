@@ -105,7 +105,7 @@ namespace PeltaTec
 
             //loop through separaters
             for (int i = 0; i < sep.Count; i++)//all 3 pumps(2 seps between them)
-                sep[i].Visibility = i < ((int)MainWindow.deviceData.noOfPumps - 1) * 2 ? Visibility.Visible : Visibility.Collapsed;
+                sep[i].Visibility = i < (MainWindow.deviceData.noOfPumps - 1) * 2 ? Visibility.Visible : Visibility.Collapsed;
 
             //loop through stackpanels 
             for (int i = 0; i < sp.Count; i++)
@@ -117,23 +117,23 @@ namespace PeltaTec
                     // the XAML.
                     if (sp[i].Tag.ToString().Substring(0, 1) == "P")//choose only pump stackpanel, cut out load pump ones there is only 1 loadpump tick box
                     {
-                        sp[i].Visibility = counter < (int)MainWindow.deviceData.noOfPumps ? Visibility.Visible : Visibility.Collapsed; //Visibility.Collapse; make these hidden when no of pumps is less than 6/9 etc
+                        sp[i].Visibility = counter < MainWindow.deviceData.noOfPumps ? Visibility.Visible : Visibility.Collapsed; //Visibility.Collapse; make these hidden when no of pumps is less than 6/9 etc
 
-                        List<StackPanel> isp = Helper.GetLogicalChildCollection<StackPanel>(sp[i]);
-                        List<TextBox> itb = Helper.GetLogicalChildCollection<TextBox>(sp[i]);
-                        List<TextBlock> itbl = Helper.GetLogicalChildCollection<TextBlock>(sp[i]);
-                        List<CheckBox> ich = Helper.GetLogicalChildCollection<CheckBox>(sp[i]);
+                        List<StackPanel> panels = Helper.GetLogicalChildCollection<StackPanel>(sp[i]);
+                        List<TextBox> textBoxes = Helper.GetLogicalChildCollection<TextBox>(sp[i]);
+                        List<TextBlock> textBlocks = Helper.GetLogicalChildCollection<TextBlock>(sp[i]);
+                        List<CheckBox> checkBoxes = Helper.GetLogicalChildCollection<CheckBox>(sp[i]);
 
                         //if this is selected pump then hide its second and third level panels
-                        if ((int)pump == counter)
+                        if (pump == counter)
                         {
                             // Each level holds five StackPanels in the XAML (level, row, checkbox,
                             // run, delay), so indexes 5 and 10 are the level 2 and level 3 panels.
                             // Changing that layout shifts these indexes.
-                            isp[5].Visibility = Visibility.Hidden;
-                            isp[10].Visibility = Visibility.Hidden;
+                            panels[5].Visibility = Visibility.Hidden;
+                            panels[10].Visibility = Visibility.Hidden;
                             //also set load pump levels to disabled as it has to be kept enabled to ensure its level has at least one pump enabled....
-                            if (counter == (int)pump)
+                            if (counter == pump)
                             {
                                 // The load pump keeps only level 1, so its levels 2 and 3 are
                                 // forced off in the data as well.
@@ -143,66 +143,66 @@ namespace PeltaTec
                         }
                         else
                         {
-                            isp[5].Visibility = Visibility.Visible;
-                            isp[10].Visibility = Visibility.Visible;
+                            panels[5].Visibility = Visibility.Visible;
+                            panels[10].Visibility = Visibility.Visible;
                         }
 
                         //sort enabled check boxes
-                        ich[0].IsChecked = new Nullable<bool>(MainWindow.deviceData.mProgramData[activeProgram, counter].mPump[0].mEnabled != 0 ? true : false);
-                        ich[1].IsChecked = new Nullable<bool>(MainWindow.deviceData.mProgramData[activeProgram, counter].mPump[1].mEnabled != 0 ? true : false);
-                        ich[2].IsChecked = new Nullable<bool>(MainWindow.deviceData.mProgramData[activeProgram, counter].mPump[2].mEnabled != 0 ? true : false);
+                        checkBoxes[0].IsChecked = MainWindow.deviceData.mProgramData[activeProgram, counter].mPump[0].mEnabled != 0;
+                        checkBoxes[1].IsChecked = MainWindow.deviceData.mProgramData[activeProgram, counter].mPump[1].mEnabled != 0;
+                        checkBoxes[2].IsChecked = MainWindow.deviceData.mProgramData[activeProgram, counter].mPump[2].mEnabled != 0;
                         // A zero calibration volume puts this pump in run time mode (minutes and
                         // seconds). Any other value puts it in dose volume mode.
-                        float calVol = (float)MainWindow.deviceData.mPumpCalibration.mPump[counter].mPumpCalVol;
+                        float calVol = MainWindow.deviceData.mPumpCalibration.mPump[counter].mPumpCalVol;
                         for (int j = 0; j < 3; j++)
                         {
-                            PumpConfig isiLev = MainWindow.deviceData.mProgramData[prog, counter].mPump[j];
+                            PumpConfig pumpConfig = MainWindow.deviceData.mProgramData[prog, counter].mPump[j];
 
                             if (j != 0)
-                                ich[j].IsChecked = new Nullable<bool>(MainWindow.deviceData.mProgramData[prog, counter].mPump[j].mEnabled != 0 ? true : false);
+                                checkBoxes[j].IsChecked = MainWindow.deviceData.mProgramData[prog, counter].mPump[j].mEnabled != 0;
                             else
-                                ich[j].IsChecked = new Nullable<bool>((isiLev.mRunMinutes * 256 + isiLev.mRunSeconds) != 0 ? true : false); // inlcudes run seconds now
+                                checkBoxes[j].IsChecked = (pumpConfig.mRunMinutes * 256 + pumpConfig.mRunSeconds) != 0; // inlcudes run seconds now
                             if (calVol == 0)
                             {
-                                itb[(4 * j) + 0].Text = isiLev.mRunMinutes.ToString(); // just showing integer part of run time (minutes) to match option in main page
+                                textBoxes[(4 * j) + 0].Text = pumpConfig.mRunMinutes.ToString(); // just showing integer part of run time (minutes) to match option in main page
                                 // Check00to99_PreviewTextInput reads this tag: "Duration" allows
                                 // up to 99999, anything else allows up to 99.
-                                itb[(4 * j) + 0].Tag = "";// this tag is used to change the width of the box
-                                itb[(4 * j) + 0].Width = 30; // width for just minutes(0-255) entry
-                                itb[(4 * j) + 1].Visibility = Visibility.Visible; // run seconds number box
+                                textBoxes[(4 * j) + 0].Tag = "";// this tag is used to change the width of the box
+                                textBoxes[(4 * j) + 0].Width = 30; // width for just minutes(0-255) entry
+                                textBoxes[(4 * j) + 1].Visibility = Visibility.Visible; // run seconds number box
                             }
                             else
                             {
-                                itb[(4 * j) + 0].Text = (isiLev.mRunMinutes * 256 + isiLev.mRunSeconds).ToString(); // showing the dose volume
-                                itb[(4 * j) + 0].Tag = "Duration";// this tag is used to change the width of the box
-                                itb[(4 * j) + 0].Width = 60; // width for volume entry
-                                itb[(4 * j) + 1].Visibility = Visibility.Hidden; // run seconds number box
+                                textBoxes[(4 * j) + 0].Text = (pumpConfig.mRunMinutes * 256 + pumpConfig.mRunSeconds).ToString(); // showing the dose volume
+                                textBoxes[(4 * j) + 0].Tag = "Duration";// this tag is used to change the width of the box
+                                textBoxes[(4 * j) + 0].Width = 60; // width for volume entry
+                                textBoxes[(4 * j) + 1].Visibility = Visibility.Hidden; // run seconds number box
                             }
-                            itb[(4 * j) + 1].Text = isiLev.mRunSeconds.ToString();// run seconds number box
-                            itb[(4 * j) + 2].Text = isiLev.mDelayMinutes.ToString();
-                            itb[(4 * j) + 3].Text = isiLev.mDelaySeconds.ToString();
+                            textBoxes[(4 * j) + 1].Text = pumpConfig.mRunSeconds.ToString();// run seconds number box
+                            textBoxes[(4 * j) + 2].Text = pumpConfig.mDelayMinutes.ToString();
+                            textBoxes[(4 * j) + 3].Text = pumpConfig.mDelaySeconds.ToString();
 
                             if (calVol == 0)
                             {
                                 // Each level has eight TextBlocks (Level, number, RunTime, Mins,
                                 // Secs, Delay, Mins, Secs), so +2, +3 and +4 are the run label,
                                 // its unit and the run Secs label.
-                                itbl[(8 * j) + 2].Text = (string)MainWindow.dict["RunTime"];
-                                itbl[(8 * j) + 3].Text = (string)MainWindow.dict["Mins"];
-                                itbl[(8 * j) + 4].Visibility = Visibility.Visible;
+                                textBlocks[(8 * j) + 2].Text = (string)MainWindow.dict["RunTime"];
+                                textBlocks[(8 * j) + 3].Text = (string)MainWindow.dict["Mins"];
+                                textBlocks[(8 * j) + 4].Visibility = Visibility.Visible;
                             }
                             else
                             {
-                                itbl[(8 * j) + 2].Text = (string)MainWindow.dict["Dose"];
-                                itbl[(8 * j) + 3].Text = (string)MainWindow.dict["flowunits"];
-                                itbl[(8 * j) + 4].Visibility = Visibility.Hidden;
+                                textBlocks[(8 * j) + 2].Text = (string)MainWindow.dict["Dose"];
+                                textBlocks[(8 * j) + 3].Text = (string)MainWindow.dict["flowunits"];
+                                textBlocks[(8 * j) + 4].Visibility = Visibility.Hidden;
                             }
                             // Level 1 boxes stay editable even when unchecked. The other levels
                             // follow their checkbox.
-                            itb[(4 * j) + 0].IsEnabled = (ich[j].IsChecked.Value | j == 0) ? true : false;
-                            itb[(4 * j) + 1].IsEnabled = (ich[j].IsChecked.Value | j == 0) ? true : false;
-                            itb[(4 * j) + 2].IsEnabled = (ich[j].IsChecked.Value | j == 0) ? true : false;
-                            itb[(4 * j) + 3].IsEnabled = (ich[j].IsChecked.Value | j == 0) ? true : false;
+                            textBoxes[(4 * j) + 0].IsEnabled = checkBoxes[j].IsChecked.Value | j == 0;
+                            textBoxes[(4 * j) + 1].IsEnabled = checkBoxes[j].IsChecked.Value | j == 0;
+                            textBoxes[(4 * j) + 2].IsEnabled = checkBoxes[j].IsChecked.Value | j == 0;
+                            textBoxes[(4 * j) + 3].IsEnabled = checkBoxes[j].IsChecked.Value | j == 0;
 
                         }
                         counter++;
@@ -240,17 +240,17 @@ namespace PeltaTec
         {
             // From a level's CheckBox or TextBox, three parents up is the level panel tagged "1"
             // to "3", and one more is the pump panel tagged "P1" to "P10".
-            StackPanel gsp = Helper.FindParent<StackPanel>(Helper.FindParent<StackPanel>(Helper.FindParent<StackPanel>((DependencyObject)sender)));
+            StackPanel levelPanel = Helper.FindParent<StackPanel>(Helper.FindParent<StackPanel>(Helper.FindParent<StackPanel>((DependencyObject)sender)));
 
-            StackPanel loopPump = Helper.FindParent<StackPanel>(gsp);
+            StackPanel pumpPanel = Helper.FindParent<StackPanel>(levelPanel);
 
             // For example, "P10" gives pump index 9, and level tag "2" gives level index 1.
-            pump = Convert.ToInt32(loopPump.Tag.ToString().Substring(1)) - 1; //from Pump string when added for xml tag list
-            level = Convert.ToInt32(gsp.Tag.ToString()) - 1;
+            pump = Convert.ToInt32(pumpPanel.Tag.ToString().Substring(1)) - 1; //from Pump string when added for xml tag list
+            level = Convert.ToInt32(levelPanel.Tag.ToString()) - 1;
 
             // These are the four boxes of this level: run minutes, run seconds, delay minutes,
             // delay seconds.
-            tbox = Helper.GetLogicalChildCollection<TextBox>(gsp); // all tex boes here for adjustment
+            tbox = Helper.GetLogicalChildCollection<TextBox>(levelPanel); // all tex boes here for adjustment
 
             return true;
         }
