@@ -52,20 +52,20 @@ namespace PeltaTec
                             int totalSeconds = MainWindow.deviceData.mProgramData[program, step].mPump[pump].mRunSeconds + 60 * MainWindow.deviceData.mProgramData[program, step].mPump[pump].mRunMinutes;
                             // Example: 2 min 30 s is 150 s, and from 100 to 250 that becomes 375
                             // s, stored as 6 min 15 s.
-                            totalSeconds = (totalSeconds * (int)(toWeight)) / (int)(fromWeight);
+                            totalSeconds = (totalSeconds * toWeight) / fromWeight;
 
                             MainWindow.deviceData.mProgramData[program, step].mPump[pump].mRunSeconds = (byte)(totalSeconds % 60);
-                            int temp = totalSeconds / 60;
+                            int minutes = totalSeconds / 60;
                             // Minutes are capped at 99 while the seconds byte keeps totalSeconds %
                             // 60, so 6100 s is stored as 99 min 40 s.
-                            if (temp > 99)
-                                temp = 99;
-                            MainWindow.deviceData.mProgramData[program, step].mPump[pump].mRunMinutes = (byte)temp;
+                            if (minutes > 99)
+                                minutes = 99;
+                            MainWindow.deviceData.mProgramData[program, step].mPump[pump].mRunMinutes = (byte)minutes;
                         }
                         else
                         {
-                            int totalSeconds = (int)(MainWindow.deviceData.mProgramData[program, step].mPump[pump].mRunSeconds + 256 * MainWindow.deviceData.mProgramData[program, step].mPump[pump].mRunMinutes);
-                            totalSeconds = (totalSeconds * (int)(toWeight)) / (int)(fromWeight);
+                            int totalSeconds = MainWindow.deviceData.mProgramData[program, step].mPump[pump].mRunSeconds + 256 * MainWindow.deviceData.mProgramData[program, step].mPump[pump].mRunMinutes;
+                            totalSeconds = (totalSeconds * toWeight) / fromWeight;
 
                             // Example: a count of 300 is stored as low byte 44 and high byte 1;
                             // counts above 65535 are stored as 65535.

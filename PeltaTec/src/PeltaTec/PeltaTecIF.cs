@@ -786,7 +786,7 @@ namespace PeltaTec
             commandActive = false;
             Console.WriteLine((end - start).TotalMilliseconds.ToString());
         }
-        async Task<bool> ReadReportConfidDataAsync()
+        async Task<bool> ReadReportConfigDataAsync()
         {
             PumpCal.mSaveRestore = false;
             ProgramData.mSaveRestore = false;
@@ -847,7 +847,7 @@ namespace PeltaTec
 
         async void ReadReports()
         {
-            bool success = await ReadReportConfidDataAsync();
+            bool success = await ReadReportConfigDataAsync();
             for (byte i = 0; i < MAX_PROGRAMS + 1; i++)
             {
                 if (success)
@@ -896,7 +896,7 @@ namespace PeltaTec
         async void ReadLogs()
         {
             int totalLogs = 0;
-            bool success = await ReadReportConfidDataAsync();
+            bool success = await ReadReportConfigDataAsync();
             StatusStringChange(MainWindow.dict["ReadingLogData"].ToString());
             success &= await mOPSLog.ReadAsync(1);  //first time
             if (success)
@@ -951,7 +951,7 @@ namespace PeltaTec
             {
                 if (first)
                 {
-                    success = await ReadReportConfidDataAsync();
+                    success = await ReadReportConfigDataAsync();
                 }
                 StatusStringChange(MainWindow.dict["ReadingLogRecord"].ToString() + " " + totalLogs.ToString());
                 success &= await mOPSLog.ReadAsync((byte)(first ? 1 : 0));  //first time
@@ -1197,14 +1197,14 @@ namespace PeltaTec
                                 {
                                     if (success)
                                     {
-                                        success = await mProgramData[prog, trig].ReadAsync((PacketType)((byte)(PacketType.PKT_PROG1A + prog * 2)), trig);
+                                        success = await mProgramData[prog, trig].ReadAsync(PacketType.PKT_PROG1A + prog * 2, trig);
                                     }
                                     setLastError(success, "Reading Program " + (prog + 1).ToString() + " trigger " + (trig+1).ToString() + " Pumps 1 to 5");
                                     if (noOfPumps > 5 && mGlobal1.mRelayMode != DravoRia.RelayMode.Level)
                                     {
                                         if (success)
                                         {
-                                            success = await mProgramData[prog, trig].ReadAsync((PacketType)((byte)(PacketType.PKT_PROG1B + prog * 2)), trig);
+                                            success = await mProgramData[prog, trig].ReadAsync(PacketType.PKT_PROG1B + prog * 2, trig);
                                         }
                                         setLastError(success, "Reading Program " + (prog + 1).ToString() + " trigger " + (trig+1).ToString() + " Pumps 6 to 10");
                                     }
@@ -1394,12 +1394,12 @@ namespace PeltaTec
                                 {
                                     if (success)
                                     {
-                                        success = await mProgramData[prog, trig].ReadAsync((PacketType)((byte)(PacketType.PKT_PROG1A + prog * 2)), trig);
+                                        success = await mProgramData[prog, trig].ReadAsync(PacketType.PKT_PROG1A + prog * 2, trig);
                                         setLastError(success, "Reading Program " + (prog + 1).ToString() + " trigger " + (trig + 1).ToString() + " Pumps 1 to 5");
                                     }
                                     if (noOfPumps > 5 && mGlobal1.mRelayMode != DravoRia.RelayMode.Level && success)
                                     {
-                                        success = await mProgramData[prog, trig].ReadAsync((PacketType)((byte)(PacketType.PKT_PROG1B + prog * 2)), trig);
+                                        success = await mProgramData[prog, trig].ReadAsync(PacketType.PKT_PROG1B + prog * 2, trig);
                                         setLastError(success, "Reading Program " + (prog + 1).ToString() + " trigger " + (trig + 1).ToString() + " Pumps 6 to 10");
                                     }
                                 }
@@ -1596,12 +1596,12 @@ namespace PeltaTec
 
                                     if (success)
                                     {
-                                        success &= await mProgramData[prog, trig].WriteAsync((PacketType)((byte)(PacketType.PKT_PROG1A + prog * 2)));
+                                        success &= await mProgramData[prog, trig].WriteAsync(PacketType.PKT_PROG1A + prog * 2);
                                         setLastError(success, "Writing Program Data [" + prog.ToString() + "," + trig.ToString() + "] Pumps 1-5");
                                     }
                                     if (noOfPumps > 5 && success)
                                     {
-                                        success &= await mProgramData[prog, trig].WriteAsync((PacketType)((byte)(PacketType.PKT_PROG1B + prog * 2)));
+                                        success &= await mProgramData[prog, trig].WriteAsync(PacketType.PKT_PROG1B + prog * 2);
                                         setLastError(success, "Writing Program Data [" + prog.ToString() + "," + trig.ToString() + "] Pumps 6-10");
                                     }
                                 }
@@ -1897,15 +1897,15 @@ namespace PeltaTec
             }
             return temp;
         }
-        bool compareByteArrays(byte[] var1, byte[] var2)
+        bool compareByteArrays(byte[] first, byte[] second)
         {
-            if (var1.Length != var2.Length)
+            if (first.Length != second.Length)
             {
                 return false;
             }
-            for (int i = 0; i < var1.Length; i++)
+            for (int i = 0; i < first.Length; i++)
             {
-                if (var1[i] != var2[i])
+                if (first[i] != second[i])
                     return false;
             }
             return true;

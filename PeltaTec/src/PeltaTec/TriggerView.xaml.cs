@@ -25,12 +25,10 @@ namespace PeltaTec
         private void generate_columns()
         {
             Style ctrstyle = new Style();
-            Style tbstyle = new Style();
 
             TriggerSummary.Columns.Clear();
 
             ctrstyle.Setters.Add(new Setter(TextBox.TextAlignmentProperty, TextAlignment.Center));
-            tbstyle = new Style();
 
             DataGridTextColumn dgInput = new DataGridTextColumn();
 
@@ -89,7 +87,7 @@ namespace PeltaTec
 
         public void PrepareTriggerSummary(int prog)
         {
-            PumpConfig PumpTmp;
+            PumpConfig pumpConfig;
             TriggerSummary.Items.Clear();
             ProgramNo.Text = prog.ToString();
             prog--;
@@ -97,13 +95,13 @@ namespace PeltaTec
             {
                 for (int i = 0; i < numberOfPumps; i++)
                 {
-                    PumpTmp = MainWindow.deviceData.mProgramData[prog, j].mPump[i];
+                    pumpConfig = MainWindow.deviceData.mProgramData[prog, j].mPump[i];
                     int speed = MainWindow.deviceData.mGlobal2.mPumpSpeed[i];
                     int count = MainWindow.deviceData.mProgramData[prog, j].mPulseCount;
                     string name = MainWindow.deviceData.mPumpName[i].mPumpName;
-                    if (PumpTmp.mEnabled != 0)
+                    if (pumpConfig.mEnabled != 0)
                     {
-                        TriggerSummary.Items.Add(new TrigerItem(j + 1, i + 1, name, speed, count, PumpTmp.mRunMinutes, PumpTmp.mRunSeconds, PumpTmp.mDelayMinutes, PumpTmp.mDelaySeconds));
+                        TriggerSummary.Items.Add(new TrigerItem(j + 1, i + 1, name, speed, count, pumpConfig.mRunMinutes, pumpConfig.mRunSeconds, pumpConfig.mDelayMinutes, pumpConfig.mDelaySeconds));
                     }
 
                 }
@@ -144,7 +142,7 @@ namespace PeltaTec
                 }
                 else
                 {
-                    RunTime = (((float)rundose) / 100).ToString("0.00") + " fl oz";
+                    RunTime = (rundose / 100).ToString("0.00") + " fl oz";
                 }
             }
             else
