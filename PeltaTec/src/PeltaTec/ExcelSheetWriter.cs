@@ -78,7 +78,6 @@ namespace PeltaTec
                 for (int i = 0; i < PeltaTecIF.MAX_PUMPS; i++)
                 {
                     int col = 14 + (i * 4);
-                    float temp = MainWindow.deviceData.mPumpCalibration.mPump[i].mPumpCalVol;
                     SetCell("B", (uint)col, (int)MainWindow.deviceData.mPumpCalibration.mPump[i].mPumpCalVol);
                     SetCell("B", (uint)(col + 1), (int)MainWindow.deviceData.mPumpCalibration.mPump[i].mLastCalDay);
                     SetCell("B", (uint)(col + 2), (int)MainWindow.deviceData.mPumpCalibration.mPump[i].mLastCalMonth);
@@ -112,30 +111,30 @@ namespace PeltaTec
                     int row = 1;
                     for (int i = 0; i < PeltaTecIF.MAX_TRIGGERS; ++i)
                     {
-                        ProgramData[,] temp = MainWindow.deviceData.mProgramData;
+                        ProgramData[,] programData = MainWindow.deviceData.mProgramData;
                         for (int j = 0; j < PeltaTecIF.MAX_PUMPS; j++)
                         {
-                            float temp2 = MainWindow.deviceData.mPumpCalibration.mPump[j].mPumpCalVol;
+                            float flowRate = MainWindow.deviceData.mPumpCalibration.mPump[j].mPumpCalVol;
                             if (MainWindow.deviceData.mGlobal1.mLang == (byte)MainWindow.Language.eNG_US)
                             {
                                 // In US mode the calibration volume is held in hundredths.
-                                temp2 /= 100;
+                                flowRate /= 100;
                             }
-                            for (int var = 0; var < PeltaTecIF.MAX_PROGRAMS; ++var)
+                            for (int program = 0; program < PeltaTecIF.MAX_PROGRAMS; ++program)
                             {
                                 // Column letters start at 'D' (68) and run across 20 programs to
                                 // 'W'; a single character only works while the column stays at or
                                 // below 'Z'.
-                                col = (char)(68 + var);
+                                col = (char)(68 + program);
                                 string tempCol = "";
                                 tempCol += col.ToString();
                                 // Dosage is the flow rate times the run time in minutes.
-                                float dosage = (temp2 * (temp[var, i].mPump[j].mRunMinutes + (temp[var, i].mPump[j].mRunSeconds / 60f)));
-                                SetCell(tempCol, (uint)row, (int)temp[var, i].mPulseCount);
-                                SetCell(tempCol, (uint)(row + 1), (int)temp[var, i].mPump[j].mRunMinutes);
-                                SetCell(tempCol, (uint)(row + 2), (int)temp[var, i].mPump[j].mRunSeconds);
-                                SetCell(tempCol, (uint)(row + 3), (int)temp[var, i].mPump[j].mDelayMinutes);
-                                SetCell(tempCol, (uint)(row + 4), (int)temp[var, i].mPump[j].mDelaySeconds);
+                                float dosage = (flowRate * (programData[program, i].mPump[j].mRunMinutes + (programData[program, i].mPump[j].mRunSeconds / 60f)));
+                                SetCell(tempCol, (uint)row, (int)programData[program, i].mPulseCount);
+                                SetCell(tempCol, (uint)(row + 1), (int)programData[program, i].mPump[j].mRunMinutes);
+                                SetCell(tempCol, (uint)(row + 2), (int)programData[program, i].mPump[j].mRunSeconds);
+                                SetCell(tempCol, (uint)(row + 3), (int)programData[program, i].mPump[j].mDelayMinutes);
+                                SetCell(tempCol, (uint)(row + 4), (int)programData[program, i].mPump[j].mDelaySeconds);
                                 SetCell(tempCol, (uint)(row + 5), (int)dosage);
                             }
                             // Each pump takes six rows, so 10 programs x 10 pumps fill rows 1 to
@@ -167,7 +166,7 @@ namespace PeltaTec
                     // cycle set 0.
                     for (int i = 1; i <= 21; i++)
                     {
-                        ProgramData[,] temp = MainWindow.deviceData.mProgramData;
+                        ProgramData[,] programData = MainWindow.deviceData.mProgramData;
                         string tempCol = "";
                         col = (char)(68 + i - 1);
                         tempCol += col.ToString();
@@ -336,7 +335,7 @@ namespace PeltaTec
             }
             // A single letter is computed from the column index, so columnIndex must stay between
             // 1 and 26; 24 gives 'X'.
-            byte[] asciiBytes = new byte[1] { (byte)((byte)'A' + columnIndex - 1) };
+            byte[] asciiBytes = new byte[1] { (byte)('A' + columnIndex - 1) };
             string column = Encoding.ASCII.GetString(asciiBytes);
             string cellReference = column + rowIndex.ToString();
 

@@ -35,7 +35,7 @@ namespace PeltaTec
 
 		public event Action <string>	StatusUpdate =		(string	message)	=> { };
 		public event Action <int>		ProgressUpdate =	(int	progress)	=> { };
-		public event Action <bool>		RedrawTree =		(bool   doSomthing) => { };
+		public event Action <bool>		RedrawTree =		(bool   relayMode)  => { };
 
 		public delegate void delGetMainData();
 

@@ -34,25 +34,25 @@ namespace PeltaTec
             string text;
 
             text = EditComments.Text;
-            byte[] txt2 = System.Text.Encoding.ASCII.GetBytes(text.Replace("\r", ""));
+            byte[] asciiBytes = System.Text.Encoding.ASCII.GetBytes(text.Replace("\r", ""));
 
             MainWindow.deviceData.mCommentList.Clear();
 
-            for (int i = 0; i < txt2.Length; i += 24)
+            for (int i = 0; i < asciiBytes.Length; i += 24)
             {
-                byte[] Splittext;
+                byte[] chunk;
 
-                if ((txt2.Length - i) >= 24)
+                if ((asciiBytes.Length - i) >= 24)
                 {
-                    Splittext = new byte[24];
+                    chunk = new byte[24];
                 }
                 else
                 {
-                    Splittext = new byte[txt2.Length - i];
+                    chunk = new byte[asciiBytes.Length - i];
                 }
-                Array.Copy(txt2, i, Splittext, 0, Splittext.Length);
+                Array.Copy(asciiBytes, i, chunk, 0, chunk.Length);
                 Comment comment = new Comment();
-                comment.mComment = System.Text.Encoding.ASCII.GetString(Splittext);
+                comment.mComment = System.Text.Encoding.ASCII.GetString(chunk);
                 MainWindow.deviceData.mCommentList.Add(comment);
             }
 

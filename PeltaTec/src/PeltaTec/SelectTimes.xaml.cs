@@ -70,13 +70,13 @@ namespace PeltaTec
         public static bool IsValid(object sender, TextCompositionEventArgs e, int min, int max)
         {
             int value;
-            TextBox d = sender as TextBox;
-            string textchange = d.Text.Substring(0, d.SelectionStart) + e.Text + d.Text.Substring(d.SelectionStart + d.SelectionLength);
+            TextBox box = sender as TextBox;
+            string textchange = box.Text.Substring(0, box.SelectionStart) + e.Text + box.Text.Substring(box.SelectionStart + box.SelectionLength);
 
             if (textchange.Length > 2)
             {
-                d.SelectionLength = 1;
-                textchange = d.Text.Substring(0, d.SelectionStart) + e.Text + d.Text.Substring(d.SelectionStart + d.SelectionLength);
+                box.SelectionLength = 1;
+                textchange = box.Text.Substring(0, box.SelectionStart) + e.Text + box.Text.Substring(box.SelectionStart + box.SelectionLength);
             }
             if (textchange.Contains("+") || textchange.Contains("-"))
                 return false;

@@ -23,27 +23,27 @@ namespace PeltaTec
         /// </summary>
         public byte[] ToByteArray()
         {
-            using (MemoryStream mStream = new MemoryStream())
+            using (MemoryStream stream = new MemoryStream())
             {
-                using (BinaryWriter wri = new BinaryWriter(mStream))
+                using (BinaryWriter writer = new BinaryWriter(stream))
                 {
                     // The long date format drops the time of day and depends on the current
                     // culture, so reading back needs the same culture.
-                    wri.Write(startDate.ToLongDateString());
-                    wri.Write(endDate.ToLongDateString());
-                    wri.Write(noOfShifts);
+                    writer.Write(startDate.ToLongDateString());
+                    writer.Write(endDate.ToLongDateString());
+                    writer.Write(noOfShifts);
 
                     for (int i = 0; i < 3; i++)
                     {
-                        wri.Write(start[i]);
+                        writer.Write(start[i]);
                     }
 
                     for (int i = 0; i < 3; i++)
                     {
-                        wri.Write(end[i]);
+                        writer.Write(end[i]);
                     }
 
-                    return mStream.ToArray();
+                    return stream.ToArray();
                 }
             }
         }
